@@ -1,0 +1,9 @@
+using BeldaTec;
+
+namespace MelleVan {
+	public static class Functions {
+		public static void
+		GetSoftwareProfile() {
+		}
+	}
+}
