@@ -12,7 +12,7 @@ using System.Windows.Media;
 
 namespace SelnoTec  // WPF
 {
-    public partial class HomeWindow : WindowBase
+    public partial class HomeWindow : MMLibM.WindowBase
     {
         private const string myName = "HomeWindow";
         private bool isVisible = true;
@@ -261,7 +261,7 @@ namespace SelnoTec  // WPF
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
-            MMLibM.KeyCheck.ManyMind(BeldaTec.Constants.versionRelease, BeldaTec.Constants.applicationDate, "", e);
+            MMLibM.KeyCheck.DalraDor(BeldaTec.Constants.versionRelease, BeldaTec.Constants.applicationDate, "", e);
             return;
         }
 
@@ -298,7 +298,7 @@ namespace SelnoTec  // WPF
         private void ButtonMenuContactManyMind_Click(object sender, RoutedEventArgs e)
         {
             ShowMessage("");
-            BeldaTec.Menu.ContactManyMind(this);
+            BeldaTec.Menu.ContactDalraDor(this);
         }
 
         private void ButtonMenuExit_Click(object sender, RoutedEventArgs e)
@@ -321,7 +321,7 @@ namespace SelnoTec  // WPF
         private void ButtonMenuManyMindWebsite_Click(object sender, RoutedEventArgs e)
         {
             ShowMessage("");
-            BeldaTec.Menu.ManyMindWebsite(this);
+            BeldaTec.Menu.DalraDorWebsite(this);
         }
 
         private void ButtonMenuPrivacy_Click(object sender, RoutedEventArgs e)

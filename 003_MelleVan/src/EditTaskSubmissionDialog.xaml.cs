@@ -17,7 +17,7 @@ namespace MelleVan
   /// Interaction logic for EditTaskSubmissionDialog.xaml
   /// </summary>
 
-  public partial class EditTaskSubmissionDialog : WindowBase
+  public partial class EditTaskSubmissionDialog : MMLibM.WindowBase
   {
     private Window inParent;
     private const string myClass = "EditTaskSubmissionDialog";

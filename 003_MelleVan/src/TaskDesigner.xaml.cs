@@ -520,7 +520,7 @@ namespace MelleVan
         private void PopulateScreen()
         {
             string wfn = workflowModel.WorkflowName;
-            string stateRes = Functions.DeriveJobStatus(workflowModel.DraftInd, workflowModel.BuildFailedInd, workflowModel.CompletedInd, workflowModel.SuspendedInd, workflowModel.DisabledInd);
+            string stateRes = BeldaTec.Functions.DeriveJobStatus(workflowModel.DraftInd, workflowModel.BuildFailedInd, workflowModel.CompletedInd, workflowModel.SuspendedInd, workflowModel.DisabledInd);
 
             // An empty status leaves the name without a suffix.
             if(stateRes != "")

@@ -20,11 +20,11 @@ namespace MelleVan
 			InitializeComponent();
 			// The caller's trace locale is kept so ButtonClose_Click can put it back before the
 			// dialog closes.
-			saveTraceLocale = Variables.traceLocale;
-			Variables.traceLocale = myName;
+			saveTraceLocale = MMLibM.Variables.traceLocale;
+			MMLibM.Variables.traceLocale = myName;
 			inParent = parent;
 			this.sourceData.Content = "";
-			this.sourceName.Content = Variables.traceLocale;
+			this.sourceName.Content = MMLibM.Variables.traceLocale;
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -34,8 +34,8 @@ namespace MelleVan
 
 		private void ButtonClose_Click(object sender, RoutedEventArgs e)
 		{
-			Variables.homeReturningMessage = "";
-			Variables.traceLocale = saveTraceLocale;
+			MMLibM.Variables.homeReturningMessage = "";
+			MMLibM.Variables.traceLocale = saveTraceLocale;
 			DialogResult = false;
 			Close();
 		}

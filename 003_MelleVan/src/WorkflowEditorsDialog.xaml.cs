@@ -23,7 +23,7 @@ namespace MelleVan
 		public WorkflowEditorsDialog(Window parent, int workflowId)
 		{
 			InitializeComponent();
-			Variables.traceLocale = myClass;
+			MMLibM.Variables.traceLocale = myClass;
 			Title = "RenteTor: Jobs Designer";
 			inParent = parent;
 			inWorkflowId = workflowId;

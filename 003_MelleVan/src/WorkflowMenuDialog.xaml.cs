@@ -36,13 +36,13 @@ namespace MelleVan
             // must be disabled or the action stays reachable.
             if (Variables.workflowCount == 0)
             {
-                buttonEditWorkflow.Style = Resources["ButtonClear"] as Style;
+                buttonEditWorkflow.Style = inParent.Resources["ButtonClear"] as Style;
                 buttonEditWorkflow.IsEnabled = false;
 
-                buttonWorkflowExport.Style = Resources["ButtonClear"] as Style;
+                buttonWorkflowExport.Style = inParent.Resources["ButtonClear"] as Style;
                 buttonWorkflowExport.IsEnabled = false;
 
-                buttonWorkflowClone.Style = Resources["ButtonClear"] as Style;
+                buttonWorkflowClone.Style = inParent.Resources["ButtonClear"] as Style;
                 buttonWorkflowClone.IsEnabled = false;
 
                 labelEditWorkflow.Foreground = System.Windows.Media.Brushes.LightGray;

@@ -24,7 +24,7 @@ namespace MelleVan
 		/// a second time.
 		/// </summary>
 		bool isClosing = false;
-		DateTime selectedRunDateTime = Constants.emptyDate;
+		DateTime selectedRunDateTime = MMLibD.Constants.emptyDate;
 		string selectedTimeZone = "";
 		/// <summary>
 		/// Offset of the chosen zone from UTC, taken at the moment Validate runs rather than on the
@@ -44,7 +44,7 @@ namespace MelleVan
 		public WorkflowRunOnce(Window parent, int workflowId)
 		{
 			InitializeComponent();
-			Variables.traceLocale = myClass;
+			MMLibM.Variables.traceLocale = myClass;
 			Title = "RenteTor: Jobs Designer";
 			inParent = parent;
 			inWorkflowId = workflowId;
@@ -61,10 +61,10 @@ namespace MelleVan
 				return;
 			}
 			// Read succeeded but found no job; the message shown is whatever
-			// Variables.homeReturningMessage already holds.
+			// MMLibM.Variables.homeReturningMessage already holds.
 			if (topLevelJobs.Count == 0)
 			{
-				ShowMessage(Variables.homeReturningMessage, Variables.homeReturningError);
+				ShowMessage(MMLibM.Variables.homeReturningMessage, MMLibM.Variables.homeReturningError);
 				buttonSave.IsEnabled = false;
 				return;
 			}
@@ -136,7 +136,7 @@ namespace MelleVan
 
 		private void CancelMaint()
 		{
-			Variables.homeReturningMessage = "''Run Once' is cancelled";
+			MMLibM.Variables.homeReturningMessage = "''Run Once' is cancelled";
 			isClosing = true;
 			ReturnToParent();
 			Close();
@@ -330,7 +330,7 @@ namespace MelleVan
 					(jobPlan[0].workflow.SuspendedInd == true) ||
 					(jobPlan[0].workflow.TriggerBy != "schedule"))
 				{
-					string jobStatus = Functions.DeriveJobStatus(jobPlan[0].workflow.DraftInd,
+					string jobStatus = BeldaTec.Functions.DeriveJobStatus(jobPlan[0].workflow.DraftInd,
 						jobPlan[0].workflow.BuildFailedInd, jobPlan[0].workflow.CompletedInd, jobPlan[0].workflow.SuspendedInd, jobPlan[0].workflow.DisabledInd);
 					// An empty derived status means no blocking state, so the row reads "Pending".
 					if (jobStatus == "")
@@ -410,7 +410,7 @@ namespace MelleVan
 			// next.
 			BuildPendingJob();
 			SysAutomationJobLog historyReader = new SysAutomationJobLog();
-			if (!historyReader.Read(100, 0, Constants.emptyDate, Constants.ultimateDate, ref historyList, -1, inWorkflowId))
+			if (!historyReader.Read(100, 0, MMLibD.Constants.emptyDate, MMLibD.Constants.ultimateDate, ref historyList, -1, inWorkflowId))
 			{
 				ShowMessage("An error was encountered; please see the error log", true);
 				return false;

@@ -106,7 +106,7 @@ namespace MelleVan
 					+ "   OR LOWER([Description]) LIKE @Search ) ";
 			}
 			sql += "ORDER BY [AutomationAppName]; ";
-			using (SqlConnection dbConnection = new SqlConnection(Constants.automationConnectionString))
+			using (SqlConnection dbConnection = new SqlConnection(BeldaTec.Constants.automationConnectionString))
 			{
 				SqlCommand cmd = new SqlCommand(sql, dbConnection);
 				// Added even without a filter clause; "Pay" becomes "%pay%", a case-insensitive

@@ -22,7 +22,7 @@ namespace MelleVan
     /// <summary>
     /// Interaction logic for HomeWindow.xaml
     /// </summary>
-    public partial class HomeWindow : WindowBase
+    public partial class HomeWindow : MMLibM.WindowBase
     {
         private const string myName = "HomeWindow";
         /// <summary>
@@ -102,7 +102,7 @@ namespace MelleVan
             BeldaTec.Constants.automationConnectionString = MMLibM.DBFunctions.GetConnectionString("automation", "");
 
             PreferencesStartup pStart = new PreferencesStartup();
-            pStart.Update(Preferences.preferencesList);
+            pStart.Update(MMLibM.Preferences.preferencesList);
 
             //  build pending jobs list
             BuildPendingJobs();
@@ -1156,7 +1156,7 @@ namespace MelleVan
                         bool SuspendedInd = sr.GetBoolean(sr.GetOrdinal("SuspendedInd"));
                         bool DisabledInd = sr.GetBoolean(sr.GetOrdinal("DisabledInd"));
 
-                        status = Functions.DeriveJobStatus(DraftInd, ProblemInd, CompletedInd, SuspendedInd, DisabledInd);
+                        status = BeldaTec.Functions.DeriveJobStatus(DraftInd, ProblemInd, CompletedInd, SuspendedInd, DisabledInd);
 
                         // A suffix is added only when DeriveJobStatus returns text. For example, a
                         // task named Load with an empty status shows as "Load".
@@ -1191,7 +1191,7 @@ namespace MelleVan
                         bool ProblemInd = sr2.GetBoolean(sr2.GetOrdinal("BuildFailedInd"));
                         bool SingleTaskInd = sr2.GetBoolean(sr2.GetOrdinal("SingleTaskInd"));
 
-                        status = Functions.DeriveJobStatus(DraftInd, ProblemInd, CompletedInd, SuspendedInd, DisabledInd);
+                        status = BeldaTec.Functions.DeriveJobStatus(DraftInd, ProblemInd, CompletedInd, SuspendedInd, DisabledInd);
 
                         // In the workflow list, single-task rows are labelled as well. Load
                         // becomes "Load (Single Task)", or "Load (Single Task, s)" when the

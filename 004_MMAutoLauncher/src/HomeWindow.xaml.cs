@@ -52,7 +52,7 @@ InitializeComponent();
 Variables.traceLocale = myClass;
 MMLibD.Variables.clientIsWindowsApp = true;
 
-this.WindowStartupLocation = Windows.WindowStartupLocation.CenterScreen;
+this.WindowStartupLocation = global::System.Windows.WindowStartupLocation.CenterScreen;
 labelCopyright.Content = Constants.copyright + "  -  All Rights Reserved";
 labelTrademark.Content = @"DalraDor Logo, 'DalraDor' and 'DalraDor Automation' are trademarks of DalraDor LLC. ";
 Title = BeldaTec.Constants.pageTitle = "RenteTor: Jobs Launcher";

@@ -15,7 +15,7 @@ namespace EvdeNex
   /// <summary>
   /// Interaction logic for HomeWindow.xaml
   /// </summary>
-  public partial class HomeWindow : WindowBase
+  public partial class HomeWindow : MMLibM.WindowBase
   {
     private const string myName = "HomeWindow";
 

@@ -132,6 +132,7 @@ public static class Constants
     /// </summary>
     public const string lapsTimeFormat = @"hh\:mm\:ss";
     public const string lapsTimeFormat2 = @"hh\:mm\:ss\.ff";
+    public static readonly System.TimeSpan zeroTimeSpan = System.TimeSpan.Zero;
 
     public const uint minExitCode = 0;
     /// <summary>

@@ -14,7 +14,7 @@ using System.Windows.Media.Animation;
 
 namespace BeldaTec
 {
-  public partial class ReportJobsSummary : WindowBase
+  public partial class ReportJobsSummary : MMLibM.WindowBase
   {
     #region global
     private const string myClass = "ReportJobsSummary";
@@ -29,11 +29,11 @@ namespace BeldaTec
     public ReportJobsSummary(System.Windows.Window parent)
     {
       InitializeComponent();
-      Variables.traceLocale = myClass;
+      MMLibM.Variables.traceLocale = myClass;
       this.Title = Constants.pageTitle;
       inParent = parent;
       sourceData.Content = "";
-      sourceName.Content = Variables.traceLocale;
+      sourceName.Content = MMLibM.Variables.traceLocale;
       ShowMessage("", true);
     }
     #endregion

@@ -55,12 +55,12 @@ namespace BeldaTec {
      */
     public ReportPendingJobs(Window parent) {
       InitializeComponent();
-      Variables.traceLocale = myClass;
+      MMLibM.Variables.traceLocale = myClass;
       Title = Constants.pageTitle;
       inParent = parent;
 
       sourceData.Content = "";
-      sourceName.Content = Variables.traceLocale;
+      sourceName.Content = MMLibM.Variables.traceLocale;
       ShowMessage("");
 
       // Set last so the radio that the XAML checks during InitializeComponent does not build the

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace BeldaTec
 {
-  public partial class ReportSubmissionSteps : WindowBase
+  public partial class ReportSubmissionSteps : MMLibM.WindowBase
   {
     #region global
     private const string myClass = "ReportSubmissionSteps";
@@ -25,14 +25,14 @@ namespace BeldaTec
     public ReportSubmissionSteps(System.Windows.Window parent, int automationJobLogId, string workflowName, bool popInd)
     {
       InitializeComponent();
-      Variables.traceLocale = myClass;
+      MMLibM.Variables.traceLocale = myClass;
       this.Title = Constants.pageTitle;
       inParent = parent;
       inAutomationJobLogId = automationJobLogId;
       inWorkflowName = workflowName;
       inPopInd = popInd;
       sourceData.Content = "";
-      sourceName.Content = Variables.traceLocale;
+      sourceName.Content = MMLibM.Variables.traceLocale;
       labelWorkflowName.Content = inWorkflowName;
       PopulateScreen();
       started = true;

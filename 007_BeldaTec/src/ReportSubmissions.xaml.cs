@@ -10,7 +10,7 @@ using System.Collections.Generic;
 
 namespace BeldaTec
 {
-  public partial class ReportSubmissions : WindowBase
+  public partial class ReportSubmissions : MMLibM.WindowBase
   {
     #region global
     private const string myClass = "ReportSubmissions";
@@ -20,19 +20,19 @@ namespace BeldaTec
     private bool started = false;
     public bool closing = false;
     public ReportSubmissionSteps formSteps = null;
-    private DateTime fromDate = Constants.emptyDate;
-    private DateTime toDate = Constants.ultimateDate;
+    private DateTime fromDate = MMLibD.Constants.emptyDate;
+    private DateTime toDate = MMLibD.Constants.ultimateDate;
     private List<SysAutomationJobReportModel> submissionsList = new List<SysAutomationJobReportModel>();
     #endregion
     #region preprocessing
     public ReportSubmissions(System.Windows.Window parent)
     {
       InitializeComponent();
-      Variables.traceLocale = myClass;
+      MMLibM.Variables.traceLocale = myClass;
       this.Title = Constants.pageTitle;
       inParent = parent;
       sourceData.Content = "";
-      sourceName.Content = Variables.traceLocale;
+      sourceName.Content = MMLibM.Variables.traceLocale;
       ShowMessage("", true);
     }
     #endregion
@@ -83,8 +83,8 @@ namespace BeldaTec
     {
       ShowMessage("", true);
       started = false;
-      fromDate = Constants.emptyDate;
-      toDate = Constants.ultimateDate;
+      fromDate = MMLibD.Constants.emptyDate;
+      toDate = MMLibD.Constants.ultimateDate;
       radioBack2Days.IsChecked = true;
       datePickerFromDate.SelectedDate = null;
       datePickerToDate.SelectedDate = null;
@@ -108,7 +108,7 @@ namespace BeldaTec
     private void DatePickerFromDate_Changed(object sender, SelectionChangedEventArgs e)
     {
       ShowMessage("", true);
-      if (!datePickerFromDate.SelectedDate.HasValue) fromDate = Constants.emptyDate;
+      if (!datePickerFromDate.SelectedDate.HasValue) fromDate = MMLibD.Constants.emptyDate;
       else
       {
         fromDate = datePickerFromDate.SelectedDate.Value;
@@ -120,7 +120,7 @@ namespace BeldaTec
     private void DatePickerToDate_Changed(object sender, SelectionChangedEventArgs e)
     {
       ShowMessage("", true);
-      if (!datePickerToDate.SelectedDate.HasValue) toDate = Constants.ultimateDate;
+      if (!datePickerToDate.SelectedDate.HasValue) toDate = MMLibD.Constants.ultimateDate;
       else
       {
         toDate = datePickerToDate.SelectedDate.Value + new TimeSpan(0, 23, 59, 59, 59);
@@ -151,7 +151,7 @@ namespace BeldaTec
       if (radioBack2Days.IsChecked == true) backDays = 2;
       if (radioBack7Days.IsChecked == true) backDays = 7;
       if (radioBack31Days.IsChecked == true) backDays = 31;
-      if (fromDate == Constants.emptyDate && toDate == Constants.ultimateDate && backDays == 0)
+      if (fromDate == MMLibD.Constants.emptyDate && toDate == MMLibD.Constants.ultimateDate && backDays == 0)
         backDays = 2;
       // get the data
       SysAutomationJobLog worker = new SysAutomationJobLog();

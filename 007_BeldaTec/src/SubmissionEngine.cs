@@ -22,8 +22,8 @@ namespace BeldaTec {
     public class SubmissionEngine {
 
         private string myClass = "SubmissionEngine";
-        private DateTime lastBuiltPending = Constants.emptyDate;
-        private DateTime nextBuiltPending = Constants.emptyDate;
+        private DateTime lastBuiltPending = MMLibD.Constants.emptyDate;
+        private DateTime nextBuiltPending = MMLibD.Constants.emptyDate;
 
         /* other public properties */
 
@@ -106,7 +106,7 @@ namespace BeldaTec {
                     continue;
 
                 // ignore if the schedule has ended
-                if (summary[ix].EndDateTime != Constants.emptyDate && summary[ix].EndDateTime < testDateTime)
+                if (summary[ix].EndDateTime != MMLibD.Constants.emptyDate && summary[ix].EndDateTime < testDateTime)
                     continue;
 
                 // compute half of the days ahead to test
@@ -126,7 +126,7 @@ namespace BeldaTec {
 
                 // compute the last time to examine
                 DateTime toDateTime = testDateTime.AddDays(Preferences.pendingDaysAhead);
-                if (summary[ix].EndDateTime != Constants.emptyDate && toDateTime > summary[ix].EndDateTime) 
+                if (summary[ix].EndDateTime != MMLibD.Constants.emptyDate && toDateTime > summary[ix].EndDateTime) 
                     toDateTime = summary[ix].EndDateTime;
 
                 // read the associated schedule
@@ -241,7 +241,7 @@ namespace BeldaTec {
                         wrk.TriggerByName = "Ending Job";
                     else if (jobs[ix].workflow.TriggerBy == "manual")
                         wrk.TriggerByName = "Manual or Job";
-                    wrk.RunDateTime = Constants.emptyDate;
+                    wrk.RunDateTime = MMLibD.Constants.emptyDate;
                     wrk.TimeOffset = jobs[ix].workflow.TimeOffset;
                     wrk.WorkflowId = jobs[ix].workflow.WorkflowId;
                     wrk.WorkflowName = jobs[ix].workflow.WorkflowName;
@@ -451,7 +451,7 @@ namespace BeldaTec {
             for (int rx = 0; rx < launcherPending.Count; rx++) {
 
                 // process non scheduled job
-                if (launcherPending[rx].RunDateTime == Constants.emptyDate) {
+                if (launcherPending[rx].RunDateTime == MMLibD.Constants.emptyDate) {
                     ReviewNonScheduledJob(rx, ref submittedCount);
                     continue;
                 }
@@ -467,7 +467,7 @@ namespace BeldaTec {
             // remove the pending jobs
             for (int ix = removeIx.Count - 1; ix >= 0; ix--) {
                 // ignore non-scheduled jobs
-                if (launcherPending[removeIx[ix]].RunDateTime == Constants.emptyDate)
+                if (launcherPending[removeIx[ix]].RunDateTime == MMLibD.Constants.emptyDate)
                     continue;
 
                 // delete and remove the pending job
@@ -773,7 +773,7 @@ namespace BeldaTec {
 
             // mark the workflow completed if it runs once or its schedule has ended
             if (processJobs[processIx].workflow.FrequencyKeyword == "onetime"
-                || (processJobs[processIx].workflow.EndDateTime != Constants.emptyDate && processJobs[processIx].workflow.EndDateTime <= DateTime.UtcNow)) {
+                || (processJobs[processIx].workflow.EndDateTime != MMLibD.Constants.emptyDate && processJobs[processIx].workflow.EndDateTime <= DateTime.UtcNow)) {
                 // This check runs after every submitted step, not only the last. A one-time
                 // workflow is therefore marked complete at its first step, and Complete is called
                 // again for each later step.

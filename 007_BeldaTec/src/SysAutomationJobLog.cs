@@ -9,7 +9,7 @@ namespace BeldaTec
 {
     /// <summary>
     /// Reads and writes [SysAutomationJobLog] rows for the current company only, as every statement
-    /// filters or stamps Variables.companyId. Database errors are logged through LogMessage and
+    /// filters or stamps MMLibM.Variables.companyId. Database errors are logged through LogMessage and
     /// reported as a false return rather than thrown.
     /// </summary>
     public class SysAutomationJobLog
@@ -64,7 +64,7 @@ namespace BeldaTec
 
                 // Every parameter is added even when its filter was not appended; the text simply
                 // does not reference the unused ones.
-                command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 command.Parameters.AddWithValue("@TimeLimit", timeLimit);
                 command.Parameters.AddWithValue("@FromDate", fromDate);
                 command.Parameters.AddWithValue("@ToDate", toDate);
@@ -152,7 +152,7 @@ namespace BeldaTec
 
         /// <summary>
         /// Adds a log row and writes the new id back into model. CreateId and UpdateId both take
-        /// Variables.userId, and both dates come from the server's UTC clock.
+        /// MMLibM.Variables.userId, and both dates come from the server's UTC clock.
         /// </summary>
         public bool Insert(ref SysAutomationJobLogModel model)
         {
@@ -267,7 +267,7 @@ namespace BeldaTec
         /// </summary>
         private void SetParameters(SqlCommand command, SysAutomationJobLogModel model)
         {
-            command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+            command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
             command.Parameters.AddWithValue("@AutomationJobLogId", model.AutomationJobLogId);
             command.Parameters.AddWithValue("@WorkflowId", model.WorkflowId);
             command.Parameters.AddWithValue("@ViaLauncherInd", model.ViaLauncherInd);
@@ -279,7 +279,7 @@ namespace BeldaTec
             command.Parameters.AddWithValue("@JobClosedInd", model.JobClosedInd);
             command.Parameters.AddWithValue("@Message", model.Message);
             command.Parameters.AddWithValue("@MessageTrimmedInd", model.MessageTrimmedInd);
-            command.Parameters.AddWithValue("@UpdateId", Variables.userId);
+            command.Parameters.AddWithValue("@UpdateId", MMLibM.Variables.userId);
         }
 
         private string myClass = "SysAutomationJobLog";

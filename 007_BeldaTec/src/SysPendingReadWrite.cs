@@ -8,7 +8,7 @@ using MMLibM;
 namespace BeldaTec
 {
 	/// <summary>
-	/// Reads and writes SysAutomationPending rows for Variables.companyId only. Every method logs
+	/// Reads and writes SysAutomationPending rows for MMLibM.Variables.companyId only. Every method logs
 	/// failures through LogMessage and returns false instead of throwing.
 	/// </summary>
 	public class SysPendingReadWrite
@@ -79,7 +79,7 @@ namespace BeldaTec
 				SqlCommand cmd = new SqlCommand( query, conn );
 				// All five parameters are bound whatever filters were appended. SQL Server ignores
 				// parameters the text does not reference.
-				cmd.Parameters.AddWithValue( "@CompanyId", Variables.companyId );
+				cmd.Parameters.AddWithValue( "@CompanyId", MMLibM.Variables.companyId );
 				cmd.Parameters.AddWithValue( "@WorkflowId", workflowId );
 				cmd.Parameters.AddWithValue( "@TimeLimit", timeLimit );
 				cmd.Parameters.AddWithValue( "@FromDate", fromDate );
@@ -169,7 +169,7 @@ namespace BeldaTec
 						// The same command is reused, so its parameters must be cleared before
 						// each row is re-added.
 						cmd.Parameters.Clear();
-						cmd.Parameters.AddWithValue( "@CompanyId", Variables.companyId );
+						cmd.Parameters.AddWithValue( "@CompanyId", MMLibM.Variables.companyId );
 						cmd.Parameters.AddWithValue( "@WorkflowId", workflowId );
 						cmd.Parameters.AddWithValue( "@RunDateTime", pendingDates[i] );
 						cmd.ExecuteNonQuery();
@@ -214,7 +214,7 @@ namespace BeldaTec
 				{
 					conn.Open();
 					SqlCommand cmd = new SqlCommand( query, conn );
-					cmd.Parameters.AddWithValue( "@CompanyId", Variables.companyId );
+					cmd.Parameters.AddWithValue( "@CompanyId", MMLibM.Variables.companyId );
 					cmd.Parameters.AddWithValue( "@WorkflowId", workflowId );
 					// @PendingId is bound even when the filter is absent; the unused parameter
 					// does no harm.
@@ -256,7 +256,7 @@ namespace BeldaTec
 			using (SqlConnection conn = new SqlConnection(Constants.automationConnectionString))
 			{
 				SqlCommand cmd = new SqlCommand( query, conn );
-				cmd.Parameters.AddWithValue( "@CompanyId", Variables.companyId );
+				cmd.Parameters.AddWithValue( "@CompanyId", MMLibM.Variables.companyId );
 				cmd.Parameters.AddWithValue( "@WorkflowId", workflowId );
 
 				try
@@ -317,7 +317,7 @@ namespace BeldaTec
 			using (SqlConnection conn = new SqlConnection(Constants.automationConnectionString))
 			{
 				SqlCommand cmd = new SqlCommand( query, conn );
-				cmd.Parameters.AddWithValue( "@CompanyId", Variables.companyId );
+				cmd.Parameters.AddWithValue( "@CompanyId", MMLibM.Variables.companyId );
 
 				try
 				{

@@ -33,7 +33,7 @@ namespace BeldaTec
             using (SqlConnection connection = new SqlConnection(Constants.automationConnectionString))
             {
                 SqlCommand command = new SqlCommand(query, connection);
-                command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 command.Parameters.AddWithValue("@WorkflowId", workflowId);
                 try
                 {
@@ -100,7 +100,7 @@ namespace BeldaTec
                     command.CommandText = query;
                     SetParameters(command, model);
                     int rows = command.ExecuteNonQuery();
-                    Variables.homeReturningMessage = "The schedule is added";
+                    MMLibM.Variables.homeReturningMessage = "The schedule is added";
                     connection.Close();
                     // outConnectId is set only after the insert succeeds, so on failure it keeps
                     // the caller's value.
@@ -175,7 +175,7 @@ namespace BeldaTec
                 {
                     connection.Open();
                     SqlCommand command = new SqlCommand(deleteConnect, connection);
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", inWorkflowId);
                     command.Parameters.AddWithValue("@TaskId", inTaskId);
 
@@ -216,7 +216,7 @@ namespace BeldaTec
                 {
                     connection.Open();
                     SqlCommand command = new SqlCommand(deleteConnect, connection);
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", inWorkflowId);
                     command.Parameters.AddWithValue("@ConnectId", inConnectId);
 
@@ -244,12 +244,12 @@ namespace BeldaTec
         /// </summary>
         private void SetParameters(SqlCommand command, UserAutomationConnectModel model)
         {
-            command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+            command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
             command.Parameters.AddWithValue("@WorkflowId", model.WorkflowId);
             command.Parameters.AddWithValue("@ConnectId", model.ConnectId);
             command.Parameters.AddWithValue("@TaskId", model.TaskId);
             command.Parameters.AddWithValue("@NextTaskId", model.NextTaskId);
-            command.Parameters.AddWithValue("@UserId", Variables.userId);
+            command.Parameters.AddWithValue("@UserId", MMLibM.Variables.userId);
         }
     }
 }

@@ -34,8 +34,8 @@ namespace BeldaTec
             using (SqlConnection connection = new SqlConnection(Constants.automationConnectionString))
             {
                 SqlCommand command = new SqlCommand(query, connection);
-                // The company always comes from Variables.companyId and never from a model.
-                command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                // The company always comes from MMLibM.Variables.companyId and never from a model.
+                command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 command.Parameters.AddWithValue("@WorkflowId", workflowId);
                 try
                 {
@@ -135,7 +135,7 @@ namespace BeldaTec
                     }
                     transaction.Commit();
                     connection.Close();
-                    Variables.homeReturningMessage = "The schedule is added";
+                    MMLibM.Variables.homeReturningMessage = "The schedule is added";
                     message = "The notification is added";
                     return true;
                 }
@@ -205,11 +205,11 @@ namespace BeldaTec
         {
             command.Parameters.AddWithValue("@NotifyId", model.NotifyId);
             command.Parameters.AddWithValue("@ContactId", model.ContactId);
-            command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+            command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
             command.Parameters.AddWithValue("@WorkflowId", model.WorkflowId);
             command.Parameters.AddWithValue("@TaskId", model.TaskId);
             command.Parameters.AddWithValue("@DisabledInd", model.DisabledInd);
-            command.Parameters.AddWithValue("@UserId", Variables.userId);
+            command.Parameters.AddWithValue("@UserId", MMLibM.Variables.userId);
         }
     }
 }

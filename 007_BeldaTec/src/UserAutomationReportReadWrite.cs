@@ -8,7 +8,7 @@ namespace BeldaTec
 {
     /// <summary>
     /// Reads and replaces rows of UserAutomationReport, always scoped to the current
-    /// Variables.companyId.
+    /// MMLibM.Variables.companyId.
     /// </summary>
     public class UserAutomationReportReadWrite
     {
@@ -34,7 +34,7 @@ namespace BeldaTec
             using (var conn = new SqlConnection(Constants.automationConnectionString))
             {
                 var command = new SqlCommand(readClause, conn);
-                command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 command.Parameters.AddWithValue("@WorkflowId", workflowId);
                 command.Parameters.AddWithValue("@TaskId", taskId);
                 try
@@ -99,7 +99,7 @@ namespace BeldaTec
                         throw new Exception(message);
                     transaction.Commit();
                     conn.Close();
-                    Variables.homeReturningMessage = "The schedule is added";
+                    MMLibM.Variables.homeReturningMessage = "The schedule is added";
                     message = "The reports are added";
                     return true;
                 }
@@ -141,7 +141,7 @@ namespace BeldaTec
                     // The command is shared with Delete and reused per row, so the parameters are
                     // rebuilt every time.
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", model[i].WorkflowId);
                     command.Parameters.AddWithValue("@TaskId", model[i].TaskId);
                     // ReportId is the position in the list, counted across all tasks: three models
@@ -149,7 +149,7 @@ namespace BeldaTec
                     // then ReportId, so list order comes back within each task.
                     command.Parameters.AddWithValue("@ReportId", i);
                     command.Parameters.AddWithValue("@ReportFile", model[i].ReportFile);
-                    command.Parameters.AddWithValue("@UserId", Variables.userId);
+                    command.Parameters.AddWithValue("@UserId", MMLibM.Variables.userId);
 
                     int numberAffected = command.ExecuteNonQuery();
                 }
@@ -181,7 +181,7 @@ namespace BeldaTec
                 command.CommandText += "; ";
                 query = command.CommandText;
                 command.Parameters.Clear();
-                command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 command.Parameters.AddWithValue("@WorkflowId", workflowId);
                 command.Parameters.AddWithValue("@TaskId", taskId);
                 command.ExecuteNonQuery();

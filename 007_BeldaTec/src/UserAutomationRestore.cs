@@ -271,7 +271,7 @@ namespace BeldaTec
                         "DELETE FROM [dbo].[UserAutomationWorkflow] WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", outDataModel.Workflow.WorkflowId); // Move use success to work flow id
                     // Deleting the target first frees the ids that the WIP rows take over below.
                     command.ExecuteNonQuery();
@@ -289,7 +289,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WipWorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     // The new work flow id is the old work flow id
                     command.Parameters.AddWithValue("@OutWorkflowId", outDataModel.Workflow.WorkflowId);
                     command.Parameters.AddWithValue("@WipWorkflowId", wipDataModel.Workflow.WorkflowId);
@@ -306,7 +306,7 @@ namespace BeldaTec
                         "DELETE FROM [dbo].[UserAutomationTask] WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", outDataModel.Workflow.WorkflowId); // Move use success to work flow id
                     command.ExecuteNonQuery();
                     // Update the WIP tasks
@@ -318,7 +318,7 @@ namespace BeldaTec
                             "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WipWorkflowId AND [TaskId] = @WipTaskId; ";
                         sql = command.CommandText;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                        command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                         command.Parameters.AddWithValue("@OutWorkflowId", outDataModel.TaskList[index].WorkflowId);
                         command.Parameters.AddWithValue("@WipWorkflowId", wipDataModel.TaskList[index].WorkflowId);
                         command.Parameters.AddWithValue("@OutTaskId", outDataModel.TaskList[index].TaskId);
@@ -334,7 +334,7 @@ namespace BeldaTec
                         "DELETE FROM [dbo].[UserAutomationConnect] WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", outDataModel.Workflow.WorkflowId); // Move use success to work flow id
                     command.ExecuteNonQuery();
                     // Update the WIP connections
@@ -346,7 +346,7 @@ namespace BeldaTec
                             "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WipWorkflowId AND [TaskId] = @WipTaskId AND [NextTaskId] = @WipNextTaskId AND [ConnectId] = @WipConnectId; ";
                         sql = command.CommandText;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                        command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                         command.Parameters.AddWithValue("@OutWorkflowId", outDataModel.ConnectList[index].WorkflowId);
                         command.Parameters.AddWithValue("@WipWorkflowId", wipDataModel.ConnectList[index].WorkflowId);
                         command.Parameters.AddWithValue("@OutTaskId", outDataModel.ConnectList[index].TaskId);
@@ -366,7 +366,7 @@ namespace BeldaTec
                         "DELETE FROM [dbo].[UserAutomationReport] WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", outDataModel.Workflow.WorkflowId); // Move use success to work flow id
                     command.ExecuteNonQuery();
                     // Update the WIP reporting
@@ -378,7 +378,7 @@ namespace BeldaTec
                             "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WipWorkflowId AND [TaskId] = @WipTaskId AND [ReportId] = @WipReportId; ";
                         sql = command.CommandText;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                        command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                         command.Parameters.AddWithValue("@OutWorkflowId", outDataModel.ReportList[index].WorkflowId);
                         command.Parameters.AddWithValue("@WipWorkflowId", wipDataModel.ReportList[index].WorkflowId);
                         command.Parameters.AddWithValue("@OutTaskId", outDataModel.ReportList[index].TaskId);
@@ -396,7 +396,7 @@ namespace BeldaTec
                         "DELETE FROM [dbo].[UserAutomationNotify] WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", outDataModel.Workflow.WorkflowId); // Move use success to work flow id
                     command.ExecuteNonQuery();
                     // Update the WIP notification
@@ -408,7 +408,7 @@ namespace BeldaTec
                             "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WipWorkflowId AND [TaskId] = @WipTaskId AND [NotifyId] = @WipNotifyId; ";
                         sql = command.CommandText;
                         command.Parameters.Clear();
-                        command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                        command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                         command.Parameters.AddWithValue("@OutWorkflowId", outDataModel.NotifyList[index].WorkflowId);
                         command.Parameters.AddWithValue("@WipWorkflowId", wipDataModel.NotifyList[index].WorkflowId);
                         command.Parameters.AddWithValue("@OutTaskId", outDataModel.NotifyList[index].TaskId);
@@ -428,7 +428,7 @@ namespace BeldaTec
                     transaction.Commit();
                     connection.Close();
                     message = "The job workflow is restored";
-                    Variables.homeReturningMessage = message;
+                    MMLibM.Variables.homeReturningMessage = message;
                     return true;
                 }
                 // Driver driver execution errors
@@ -453,7 +453,7 @@ namespace BeldaTec
                     LogMessage.Log(logMessage);
                     message = errorMessage;
                     logMessage.Query = sql;
-                    Variables.homeReturningMessage = message;
+                    MMLibM.Variables.homeReturningMessage = message;
                     return false;
                 }
             }
@@ -486,7 +486,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", workflowId);
                     count += command.ExecuteNonQuery();
                     // Delete tasks
@@ -495,7 +495,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", workflowId);
                     count += command.ExecuteNonQuery();
                     // Delete connections
@@ -504,7 +504,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", workflowId);
                     count += command.ExecuteNonQuery();
                     // Delete reports
@@ -513,7 +513,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", workflowId);
                     count += command.ExecuteNonQuery();
                     // Delete notifications
@@ -522,7 +522,7 @@ namespace BeldaTec
                         "WHERE [CompanyId] = @CompanyId AND [WorkflowId] = @WorkflowId; ";
                     sql = command.CommandText;
                     command.Parameters.Clear();
-                    command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     command.Parameters.AddWithValue("@WorkflowId", workflowId);
                     count += command.ExecuteNonQuery();
                     // Done, success

@@ -10,7 +10,7 @@ namespace BeldaTec
 {
     /// <summary>
     /// Reads and writes workflow steps in the UserAutomationTask table, together with their report
-    /// file rows. Every statement is scoped to Variables.companyId, so that value must be set
+    /// file rows. Every statement is scoped to MMLibM.Variables.companyId, so that value must be set
     /// before any call. Each method opens and disposes its own connection. Failures inside the try
     /// blocks are logged and returned as false rather than thrown.
     /// </summary>
@@ -48,7 +48,7 @@ namespace BeldaTec
 
                 SqlCommand cmd = new SqlCommand(execString, conn);
 
-                cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                 cmd.Parameters.AddWithValue("@WorkflowId", workflowId);
                 cmd.Parameters.AddWithValue("@TaskId",     taskId);
 
@@ -191,7 +191,7 @@ namespace BeldaTec
 
                 SqlCommand cmd = new SqlCommand(execString, conn);
 
-                cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                 cmd.Parameters.AddWithValue("@WorkflowId", workflowId);
                 cmd.Parameters.AddWithValue("@TaskId",     taskId);
 
@@ -313,7 +313,7 @@ namespace BeldaTec
             {
                 SqlCommand cmd = new SqlCommand(execString, conn);
 
-                cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                 cmd.Parameters.AddWithValue("@WorkflowId", workflowId);
 
                 try {
@@ -402,7 +402,7 @@ namespace BeldaTec
             {
                 SqlCommand cmd = new SqlCommand(execString, conn);
 
-                cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                 cmd.Parameters.AddWithValue("@WorkflowId", workflowId);
                 cmd.Parameters.AddWithValue("@TaskId",     taskId);
 
@@ -473,7 +473,7 @@ namespace BeldaTec
 
                 SqlCommand cmd = new SqlCommand(execString, conn);
 
-                cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                 cmd.Parameters.AddWithValue("@WorkflowId", workflowId);
 
                 try {
@@ -587,7 +587,7 @@ namespace BeldaTec
                     for(int i = 0; i < model.ReportFiles.Count; i++)
                     {
                         UserAutomationReportModel reportModel = new UserAutomationReportModel();
-                        reportModel.CompanyId  = Variables.companyId;
+                        reportModel.CompanyId  = MMLibM.Variables.companyId;
                         reportModel.WorkflowId = model.WorkflowId;
                         reportModel.TaskId     = model.TaskId;
                         // ReportId is the 0-based list index. ReadReportFiles orders by it, so the
@@ -607,7 +607,7 @@ namespace BeldaTec
                     transaction.Commit();
                     conn.Close();
                     outTaskId = model.TaskId;
-                    Variables.homeReturningMessage = "The step is added";
+                    MMLibM.Variables.homeReturningMessage = "The step is added";
                     message = "The task is added";
                     return true;
                 }
@@ -690,7 +690,7 @@ namespace BeldaTec
                     for(int i = 0; i < model.ReportFiles.Count; i++)
                     {
                         UserAutomationReportModel reportModel = new UserAutomationReportModel();
-                        reportModel.CompanyId  = Variables.companyId;
+                        reportModel.CompanyId  = MMLibM.Variables.companyId;
                         reportModel.WorkflowId = model.WorkflowId;
                         reportModel.TaskId     = model.TaskId;
                         reportModel.ReportId   = i;
@@ -705,7 +705,7 @@ namespace BeldaTec
                     
                     transaction.Commit();
                     conn.Close();
-                    Variables.homeReturningMessage = "The step is updated";
+                    MMLibM.Variables.homeReturningMessage = "The step is updated";
                     message = "The task is updated";
                     return true;
                 }
@@ -816,7 +816,7 @@ namespace BeldaTec
 
                     SqlCommand cmd = new SqlCommand(execString, conn);
 
-                    cmd.Parameters.AddWithValue("@CompanyId",  Variables.companyId);
+                    cmd.Parameters.AddWithValue("@CompanyId",  MMLibM.Variables.companyId);
                     cmd.Parameters.AddWithValue("@WorkflowId", inWorkflowId);
                     cmd.Parameters.AddWithValue("@TaskId",     inTaskId);
 
@@ -851,7 +851,7 @@ namespace BeldaTec
         /// </summary>
         private void SetParameters(SqlCommand command, UserAutomationTaskModel model)
         {
-            command.Parameters.AddWithValue("@CompanyId",             Variables.companyId);
+            command.Parameters.AddWithValue("@CompanyId",             MMLibM.Variables.companyId);
             command.Parameters.AddWithValue("@WorkflowId",            model.WorkflowId);
             command.Parameters.AddWithValue("@TaskId",                model.TaskId);
             command.Parameters.AddWithValue("@TaskName",              model.TaskName);
@@ -885,7 +885,7 @@ namespace BeldaTec
             command.Parameters.AddWithValue("@PauseSeconds",          model.PauseSeconds);
             // @UserId fills both the create and the update stamps on Insert, and only the update
             // stamp on Update and Move.
-            command.Parameters.AddWithValue("@UserId",                Variables.userId);
+            command.Parameters.AddWithValue("@UserId",                MMLibM.Variables.userId);
         }
 
         #region Private variables

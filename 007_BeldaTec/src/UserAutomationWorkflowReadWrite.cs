@@ -7,7 +7,7 @@ using MMLibM;
 namespace BeldaTec {
     /// <summary>
     /// This is data access for UserAutomationWorkflow rows. Every call opens its own connection and
-    /// scopes its rows to Variables.companyId, except the outer DELETE in TidyUp. Errors are logged
+    /// scopes its rows to MMLibM.Variables.companyId, except the outer DELETE in TidyUp. Errors are logged
     /// and reported as false rather than thrown.
     /// </summary>
     public class UserAutomationWorkflowReadWrite {
@@ -46,7 +46,7 @@ namespace BeldaTec {
             // calls only run on success.
             using (SqlConnection con = new SqlConnection(Constants.automationConnectionString)) {
                 SqlCommand com = new SqlCommand(comText, con);
-                com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 com.Parameters.AddWithValue("@WorkflowId", workflowId);
                 try {
                     con.Open();
@@ -170,7 +170,7 @@ namespace BeldaTec {
                     int result = com.ExecuteNonQuery();
                     // This shared message is set before the method returns, and it differs from
                     // the text returned in message.
-                    Variables.homeReturningMessage = "The schedule is added";
+                    MMLibM.Variables.homeReturningMessage = "The schedule is added";
 
                     con.Close();
                     // outWorkflowId is only written on success. On failure the caller's value is
@@ -228,7 +228,7 @@ namespace BeldaTec {
         }
 
         private void setParameters(SqlCommand command, UserAutomationWorkflowModel model) {
-            command.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+            command.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
             command.Parameters.AddWithValue("@WorkflowId", model.WorkflowId);
             command.Parameters.AddWithValue("@WorkflowName", model.WorkflowName);
             command.Parameters.AddWithValue("@ViaLauncherInd", model.ViaLauncherInd);
@@ -275,7 +275,7 @@ namespace BeldaTec {
             command.Parameters.AddWithValue("@CompletedInd", model.CompletedInd);
             command.Parameters.AddWithValue("@SuspendedInd", model.SuspendedInd);
             command.Parameters.AddWithValue("@DisabledInd", model.DisabledInd);
-            command.Parameters.AddWithValue("@UserId", Variables.userId);
+            command.Parameters.AddWithValue("@UserId", MMLibM.Variables.userId);
         }
 
         //  DRAFT
@@ -288,10 +288,10 @@ namespace BeldaTec {
                 try {
                     con.Open();
                     SqlCommand com = new SqlCommand(comText, con);
-                    com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     com.Parameters.AddWithValue("@WorkflowId", workflowId);
                     com.Parameters.AddWithValue("@DraftInd", draftInd);
-                    com.Parameters.AddWithValue("@UpdateId", Variables.userId);
+                    com.Parameters.AddWithValue("@UpdateId", MMLibM.Variables.userId);
                     // The row count is not checked. An unknown workflowId changes nothing and
                     // still returns true.
                     int result = com.ExecuteNonQuery();
@@ -320,9 +320,9 @@ namespace BeldaTec {
                 try {
                     con.Open();
                     SqlCommand com = new SqlCommand(comText, con);
-                    com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     com.Parameters.AddWithValue("@WorkflowId", workflowId);
-                    com.Parameters.AddWithValue("@UpdateId", Variables.userId);
+                    com.Parameters.AddWithValue("@UpdateId", MMLibM.Variables.userId);
                     int result = com.ExecuteNonQuery();
                     con.Close();
                     return true;
@@ -350,9 +350,9 @@ namespace BeldaTec {
                 try {
                     con.Open();
                     SqlCommand com = new SqlCommand(comText, con);
-                    com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     com.Parameters.AddWithValue("@WorkflowId", workflowId);
-                    com.Parameters.AddWithValue("@UpdateId", Variables.userId);
+                    com.Parameters.AddWithValue("@UpdateId", MMLibM.Variables.userId);
                     int result = com.ExecuteNonQuery();
                     con.Close();
                     return true;
@@ -388,7 +388,7 @@ namespace BeldaTec {
                     SqlCommand com = con.CreateCommand();
                     com.Connection = con;
                     com.CommandText = comText;
-                    com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                    com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                     com.Parameters.AddWithValue("@WorkflowId", workflowId);
                     int result = com.ExecuteNonQuery();
                     con.Close();
@@ -428,7 +428,7 @@ namespace BeldaTec {
                               "AND T.[WorkflowId] = @WorkflowId ";
             using (SqlConnection con = new SqlConnection(Constants.automationConnectionString)) {
                 SqlCommand com = new SqlCommand(comText, con);
-                com.Parameters.AddWithValue("@CompanyId", Variables.companyId);
+                com.Parameters.AddWithValue("@CompanyId", MMLibM.Variables.companyId);
                 com.Parameters.AddWithValue("@WorkflowId", workflowId);
                 try {
                     con.Open();

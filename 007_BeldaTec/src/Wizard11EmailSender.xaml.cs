@@ -24,14 +24,14 @@ namespace BeldaTec
         public Wizard11EmailSender(Window parent, WizardDriver wizardDriver)
         {
             InitializeComponent();
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
 
             this.Title = MMLibW.Variables.executableName;
             inParent = parent;
             inWizardDriver = wizardDriver;
 
             sourceData.Content = "";
-            sourceName.Content = Variables.traceLocale;
+            sourceName.Content = MMLibM.Variables.traceLocale;
 
             // With Maximum 100, index 0 of 4 pages gives 100 * 1 / 4 = 25.
             progressBar.Value = progressBar.Maximum * (inWizardDriver.wizardCurrent + 1) / inWizardDriver.wizardCount;
@@ -52,7 +52,7 @@ namespace BeldaTec
 
             isVisible = true;
 
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
             ShowMessage("", true);
             ReadPreference();
         }

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using BeldaTec.ToolsObjects;
 using System.Collections.Generic;
 
 namespace BeldaTec
@@ -31,14 +30,14 @@ namespace BeldaTec
         public Wizard12EmailContacts(Window parent, WizardDriver wizardDriver)
         {
             InitializeComponent();
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
 
             this.Title = MMLibW.Variables.executableName;
             inParent = parent;
             inWizardDriver = wizardDriver;
 
             sourceData.Content = "";
-            sourceName.Content = Variables.traceLocale;
+            sourceName.Content = MMLibM.Variables.traceLocale;
 
             // The progress is the share of pages reached, counting this one. Index 0 of 5 gives
             // 100 * 1 / 5 = 20.
@@ -61,7 +60,7 @@ namespace BeldaTec
 
             // The page becomes the trace locale again after the dialog, which may have set its
             // own.
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
             ShowMessage("", true);
             ReadContacts();
         }

@@ -3,7 +3,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
-using BeldaTec.ToolsObjects;
 using System.Collections.Generic;
 using Forms = System.Windows.Forms;
 using Data = BeldaTecExt;
@@ -33,14 +32,14 @@ namespace BeldaTec
         public Wizard13Applications(Window parent, WizardDriver wizardDriver)
         {
             InitializeComponent();
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
 
             this.Title = MMLibW.Variables.executableName;
             inParent = parent;
             inWizardDriver = wizardDriver;
 
             sourceData.Content = "";
-            sourceName.Content = Variables.traceLocale;
+            sourceName.Content = MMLibM.Variables.traceLocale;
 
             // Maximum is 100 in the XAML and wizardCurrent counts from zero, so page index 2 of 4
             // gives 100 * 3 / 4 = 75.
@@ -62,7 +61,7 @@ namespace BeldaTec
             isVisible = true;
 
             // Trace output is attributed to whichever page was activated last.
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
             ShowMessage("", true);
             ReadApplications();
         }

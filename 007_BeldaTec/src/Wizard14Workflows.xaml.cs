@@ -11,7 +11,7 @@ using System.Windows.Media;
 
 namespace BeldaTec
 {
-  public partial class Wizard14Workflows : WindowBase
+  public partial class Wizard14Workflows : MMLibW.WindowBase
   {
     private Window inParent;
     private WizardDriver inWizardDriver;

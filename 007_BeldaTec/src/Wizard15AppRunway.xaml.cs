@@ -9,7 +9,7 @@ using System.Windows.Media;
 
 namespace BeldaTec
 {
-  public partial class Wizard15AppRunway : WindowBase
+  public partial class Wizard15AppRunway : MMLibW.WindowBase
   {
     private Window inParent;
     private WizardDriver inWizardDriver;

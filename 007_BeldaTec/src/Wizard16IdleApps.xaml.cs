@@ -9,7 +9,7 @@ using System.Windows.Media;
 
 namespace BeldaTec
 {
-  public partial class Wizard16IdleApps : WindowBase
+  public partial class Wizard16IdleApps : MMLibW.WindowBase
   {
     private Window inParent;
     private WizardDriver inWizardDriver;

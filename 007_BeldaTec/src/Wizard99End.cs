@@ -23,14 +23,14 @@ namespace BeldaTec
         public Wizard99End(Window parent, WizardDriver wizardDriver)
         {
             InitializeComponent();
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
 
             this.Title = MMLibW.Variables.executableName;
             inParent = parent;
             inWizardDriver = wizardDriver;
 
             sourceData.Content = "";
-            sourceName.Content = Variables.traceLocale;
+            sourceName.Content = MMLibM.Variables.traceLocale;
 
             labelLegal1.Content = Constants.copyright + ". All Rights Reserved. ";
             labelLegal2.Content = "DalraDor Logo, 'DalraDor' and 'DalraDor Automation' are trademarks of DalraDor LLC. ";
@@ -53,7 +53,7 @@ namespace BeldaTec
 
             isVisible = true;
 
-            Variables.traceLocale = myName;
+            MMLibM.Variables.traceLocale = myName;
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

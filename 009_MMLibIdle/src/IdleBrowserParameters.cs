@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 
 using MMLibM;
 using MMLibD;
+using Variables = MMLibM.Variables;
 
 namespace MMLibIdle
 {

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 
 using MMLibM;
 using MMLibD;
+using Variables = MMLibM.Variables;
 using System.Collections.Generic;
 
 namespace MMLibIdle

@@ -1,0 +1,2 @@
+namespace Tests;
+public class Placeholder { [Xunit.Fact] public void Runs() { } }
