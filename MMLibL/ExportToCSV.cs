@@ -20,14 +20,18 @@ public class ExportToCSV
     private string delimiter;
     private string qualifier;
     private bool silentInd;
+    // Setup Options saves the delimiter and the qualifier by these names; any other value is used as it is.
+    private static readonly Dictionary<string, string> names = new Dictionary<string, string> {
+        ["Tilde"] = "~", ["Comma"] = ",", ["Semicolon"] = ";", ["Tab"] = "\t", ["Space"] = " ",
+        ["Double"] = "\"", ["Single"] = "'", ["None"] = "" };
 
     public bool Start(string exportFileType, string fileDirectoryAndName, bool silentInd)
     { return Start(exportFileType, fileDirectoryAndName, ",", "\"", silentInd); }
 
     public bool Start(string exportFileType, string fileDirectoryAndName, string delimiter, string qualifier, bool silentInd)
     {
-        this.delimiter = delimiter;
-        this.qualifier = qualifier;
+        this.delimiter = names.GetValueOrDefault(delimiter, delimiter);
+        this.qualifier = names.GetValueOrDefault(qualifier, qualifier);
         this.silentInd = silentInd;
         try
         {
@@ -45,7 +49,7 @@ public class ExportToCSV
     {
         try
         {
-            writer.WriteLine(string.Join(delimiter, values.Take(columnCount).Select(v => qualifier + (v ?? "").Replace(qualifier, qualifier + qualifier) + qualifier)));
+            writer.WriteLine(string.Join(delimiter, values.Take(columnCount).Select(v => qualifier + (qualifier == "" ? v : v?.Replace(qualifier, qualifier + qualifier)) + qualifier)));
             return true;
         }
         catch (Exception ex)

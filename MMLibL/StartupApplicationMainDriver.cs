@@ -22,6 +22,7 @@ namespace MMLibL
             public int CompanyId;
             public int UserId;
             public List<DatabaseModel> Databases;
+            public string MusicServiceUrl;
         }
 
         /// <summary>
@@ -62,6 +63,7 @@ namespace MMLibL
             MMLibM.Variables.mainDatabaseServer = main.DatabaseServer;
             MMLibM.Variables.mainDatabaseName = main.DatabaseName;
             MMLibM.Variables.mainDatabasePurpose = main.DatabasePurpose;
+            MMLibM.Variables.musicServiceUrl = start.MusicServiceUrl ?? "";
 
             string inputCommand = "SELECT [ApplicationId], [ExecutableId], ISNULL([ExecutableName],'') [ExecutableName] " +
                 " FROM [dbo].[RefApplicationExecutable] WHERE [ExecutableKeyword] = @ExecutableKeyword";

@@ -135,7 +135,7 @@ namespace BeldaTec
                 while (scheduledDateTime <= endDateTime || pendingDates.Count <= minCount)
                 {
                     if (workflow.IntervalMonths > 0)
-                        scheduledDateTime = scheduledDateTime.AddMonths(++monthStep * workflow.IntervalMonths);
+                        scheduledDateTime = scheduledDateTime.AddMonths(Math.Min(++monthStep, 1) * workflow.IntervalMonths);
                     // The span is added before the first check, so the first candidate is
                     // startDateTime plus jobSpan, never startDateTime itself.
                     scheduledDateTime = scheduledDateTime + jobSpan;

@@ -140,7 +140,7 @@ sealed class Database : IDisposable
             if (st.Count == 0) continue;
             try { results.Add(Exec(st, ps)); }
             catch (SqlError e) { error = e; break; }
-            catch (Exception e) when (e is SqliteException or InvalidOperationException or FormatException or OverflowException or InvalidCastException)
+            catch (Exception e)
             {
                 var m = e.Message;
                 error = new SqlError(m.Contains("UNIQUE") ? 2627 : m.Contains("NOT NULL") ? 515 : m.Contains("no such table") ? 208
@@ -175,6 +175,11 @@ sealed class Database : IDisposable
             seqs[t[j].V] = type;
             return new Result();
         }
+        // Text columns compare without case, as under the CI collation the login announces.
+        if (t[0].Is("CREATE") && At(t, 1).Is("TABLE"))
+            for (int i = t.Count - 1; i > 2; i--)
+                if (t[i - 1].K == 'I' && t[i].K == 'I' && t[i].V.ToLowerInvariant() is "nvarchar" or "varchar" or "nchar" or "char")
+                    t.InsertRange(At(t, i + 1).Op("(") ? t.FindIndex(i, x => x.Op(")")) + 1 : i + 1, new[] { new Tok('I', "COLLATE"), new Tok('I', "NOCASE") });
         using var cmd = c.CreateCommand();
         cmd.CommandText = Rewrite(t);
         foreach (var (k, p) in ps) cmd.Parameters.AddWithValue(k, p.Value ?? DBNull.Value);

@@ -113,7 +113,7 @@ sealed class Session(Stream s, string data, string scripts)
                 }
             }
         }
-        catch (Exception e) when (e is IOException or ObjectDisposedException or SocketException) { }
+        catch (Exception) { }
         finally { db?.Dispose(); }
     }
 
@@ -339,7 +339,7 @@ sealed class Session(Stream s, string data, string scripts)
             }
             w.Done(0xFD, 0, 0, 0);
         }
-        catch (Exception e) when (e is Microsoft.Data.Sqlite.SqliteException)
+        catch (Microsoft.Data.Sqlite.SqliteException e)
         {
             w.Error(new SqlError(3902, e.Message)).Done(0xFD, 2, 0, 0);
         }

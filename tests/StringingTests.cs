@@ -1,2 +1,0 @@
-namespace Tests;
-public class Placeholder { [Xunit.Fact] public void Runs() { } }
