@@ -20,6 +20,8 @@ public sealed class SqlServerFixture : IDisposable
         Server = StandInServer.Start(DataFolder, StandInServer.FindScripts(AppContext.BaseDirectory));
         BeldaTec.Constants.automationConnectionString = ConnectionString("automation");
         MMLibM.Variables.mainConnectionString = ConnectionString("MMMain");
+        MMLibM.Variables.databases.Add(new MMLibD.DatabaseModel { Keyword = "automation", AccessMethod = "sqlserver", ConnectionString = ConnectionString("automation") });
+        MMLibM.Variables.companyId = 1;
     }
 
     public string ConnectionString(string database) =>

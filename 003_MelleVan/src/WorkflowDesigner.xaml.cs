@@ -338,7 +338,7 @@ namespace MelleVan
 
     public void StatsWidgetClosing()
       {
-      Uri statsIcon = new Uri("pack://application:,,/MMLibG;Component/Images/Buttons/Chart16.png", UriKind.RelativeOrAbsolute);
+      Uri statsIcon = new Uri("pack://application:,,,/MMLibG;Component/Images/Buttons/Chart16.png", UriKind.RelativeOrAbsolute);
       imageStatsWidget.Source = new BitmapImage(statsIcon);
       textStatsWidget.Text = statsPopWidget;
       statsWidget = null;
@@ -352,7 +352,7 @@ namespace MelleVan
     /// </summary>
     public void StatsWidgetSwitch(WorkflowStatsWidget window)
       {
-      Uri stopIcon = new Uri("pack://application:,,/MMLibG;Component/Images/Buttons/Cancel16.png", UriKind.RelativeOrAbsolute);
+      Uri stopIcon = new Uri("pack://application:,,,/MMLibG;Component/Images/Buttons/Cancel16.png", UriKind.RelativeOrAbsolute);
       imageStatsWidget.Source = new BitmapImage(stopIcon);
       textStatsWidget.Text = statsKillWidget;
       statsWidget = window;
