@@ -325,10 +325,10 @@ sealed class Database : IDisposable
             bool call = n1.Op("(") && At(t, i + 2).Op(")");
             if (x.K == 'I' && n1.Op(".") && At(t, i + 2).K == 'I' && Ic.Equals(At(t, i + 2).V, "dbo") && At(t, i + 3).Op("."))
             {
-                if (!Ic.Equals(x.V, Name)) { o.Add(x.Sql); o.Add("."); }
+                o.Add(Ic.Equals(x.V, Name) ? "main" : x.Sql); o.Add(".");
                 i += 3;
             }
-            else if (x.K == 'I' && Ic.Equals(x.V, "dbo") && n1.Op(".")) i++;
+            else if (x.K == 'I' && Ic.Equals(x.V, "dbo") && n1.Op(".")) o.Add("main");
             else if (x.Is("ISNULL")) o.Add("IFNULL");
             else if ((x.Is("GETUTCDATE") || x.Is("GETDATE")) && call)
             {
