@@ -144,6 +144,7 @@ namespace BeldaTec {
                 // Insert writes the proposed times to the store only. The in-memory pending lists
                 // see them when BuildLists reads the store again.
                 TimeSpan durationTime = jobSchedule.Forecast(workflow[0], testDateTime, fromDateTime, toDateTime, ref proposal, Preferences.pendingMinimumCount, 0);
+                proposal.Remove(summary[ix].MaxRunDateTime);
 
                 // insert the additional jobs to the pending list
                 if (!sysPen.Insert(summary[ix].WorkflowId, proposal, out wrkMessage))
