@@ -131,6 +131,22 @@ public sealed class DataTests(SqlServerFixture db)
     }
 
     [Fact]
+    public void AUtcWorkflowsLogsShowItsRunsAtUtc()
+    {
+        int id = -1;
+        Assert.True(new UserAutomationWorkflowReadWrite().Insert(new UserAutomationWorkflowModel { WorkflowName = "Utc", ViaLauncherInd = true,
+            TriggerBy = "schedule", FrequencyId = 4, RunDateTime = run }, ref id, out _));
+        SysAutomationJobLogModel job = new() { WorkflowId = id, ViaLauncherInd = true, StartTime = run };
+        Assert.True(new SysAutomationJobLog().Insert(ref job));
+        List<SysAutomationJobReportModel> jobs = new();
+        Assert.True(new SysAutomationJobLog().Read(0, 2, MMLibD.Constants.emptyDate, MMLibD.Constants.ultimateDate, ref jobs, -1, id));
+        Assert.Equal(run.ToString(at), Assert.Single(jobs).ShowLocalTime);
+        List<SysAutomationStepReportModel> steps = new();
+        Assert.True(new SysAutomationStepLog().ReadSteps(job.AutomationJobLogId, ref steps));
+        Assert.Equal(run.ToString(at), steps[0].ShowLocalTime);
+    }
+
+    [Fact]
     public void JobAndStepLogsAreWrittenUpdatedAndRead()
     {
         int id = Workflow("Logged", out List<UserAutomationTaskModel> tasks);

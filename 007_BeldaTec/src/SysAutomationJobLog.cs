@@ -84,8 +84,9 @@ namespace BeldaTec
                         model.StartTime = reader.GetDateTime(reader.GetOrdinal("StartTime"));
                         model.EndTime = reader.GetDateTime(reader.GetOrdinal("EndTime"));
                         // The stored TimeOffset is reduced by MMLibD.Constants.span24Hours to give
-                        // the offset that is added to the UTC start time below.
-                        model.TimeOffset = reader.GetTimeSpan(reader.GetOrdinal("TimeOffset")) - MMLibD.Constants.span24Hours;
+                        // the offset that is added to the UTC start time below; zero is stored unshifted.
+                        model.TimeOffset = reader.GetTimeSpan(reader.GetOrdinal("TimeOffset"));
+                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
                         model.ShowUTCTime = model.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
                         model.ShowLocalTime = (model.StartTime + model.TimeOffset).ToString("yyyy-MM-dd HH:mm:ss");
                         model.ShowStartTime = "";

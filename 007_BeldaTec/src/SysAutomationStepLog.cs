@@ -47,9 +47,9 @@ namespace BeldaTec
                         model.StartTime = data.GetDateTime(data.GetOrdinal("StartTime"));
                         model.EndTime = data.GetDateTime(data.GetOrdinal("EndTime"));
                         // The workflow offset comes from a time column minus span24Hours. A
-                        // workflow with no offset gets '00:00:00' from ISNULL, and that value goes
-                        // through the same subtraction.
-                        model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset")) - MMLibD.Constants.span24Hours;
+                        // workflow with no offset gets '00:00:00' from ISNULL, which stays zero.
+                        model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset"));
+                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
                         model.ShowStartTime = "";
                         // ShowUTCTime prints StartTime as stored; only ShowLocalTime has the
                         // offset added.
@@ -160,7 +160,9 @@ namespace BeldaTec
                         model.TaskType = data.GetString(data.GetOrdinal("TaskType"));
                         model.StartTime = data.GetDateTime(data.GetOrdinal("StartTime"));
                         model.ShowUTCTime = model.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
-                        model.ShowLocalTime = (model.StartTime + (data.GetTimeSpan(data.GetOrdinal("TimeOffset")) - MMLibD.Constants.span24Hours)).ToString("yyyy-MM-dd HH:mm:ss");
+                        model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset"));
+                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
+                        model.ShowLocalTime = (model.StartTime + model.TimeOffset).ToString("yyyy-MM-dd HH:mm:ss");
                         model.EndTime = data.GetDateTime(data.GetOrdinal("EndTime"));
                         // Job start and end rows have EndTime equal to StartTime, so they show
                         // "00:00:00.00". Steps that end earlier than they start keep the model's
@@ -171,7 +173,6 @@ namespace BeldaTec
                             model.ShowLapsTime = model.LapsTime.ToString("hh\\:mm\\:ss\\.ff");
                         }
                         model.TimeZone = data.GetString(data.GetOrdinal("TimeZone"));
-                        model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset")) - MMLibD.Constants.span24Hours;
                         model.SubmitFailedInd = data.GetBoolean(data.GetOrdinal("SubmitFailedInd"));
                         model.RespondingInd = data.GetBoolean(data.GetOrdinal("RespondingInd"));
                         model.HasExitedInd = data.GetBoolean(data.GetOrdinal("HasExitedInd"));

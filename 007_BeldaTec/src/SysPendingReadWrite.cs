@@ -336,9 +336,10 @@ namespace BeldaTec
 						else
 							submitVia = "N/A";
 
-						// Unlike Read, the offset is shifted here even when it is zero.
+						// As in Read, an offset of exactly zero is left unshifted.
 						TimeSpan offset = reader.GetTimeSpan( reader.GetOrdinal( "TimeOffset" ) );
-						offset -= MMLibD.Constants.span24Hours;
+						if (offset != new TimeSpan( 0, 0, 0, 0, 0 ))
+							offset -= MMLibD.Constants.span24Hours;
 
 						SysPendingSummaryModel summ = new SysPendingSummaryModel();
 						summ.WorkflowId = reader.GetInt32( reader.GetOrdinal( "WorkflowId" ) );
