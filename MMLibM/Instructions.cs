@@ -1,12 +1,13 @@
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace MMLibM;
 
 /// <summary>
-/// Help text beside its parent window. A keyword's text is the file Instructions\keyword.txt in
-/// the program's folder; the four-argument form shows the text it is given.
+/// Help text beside its parent window. A keyword's text is its line of Instructions.txt in the program's
+/// folder: keyword, a tab, the text (\n = line break); the four-argument form shows the text it is given.
 /// </summary>
 public class Instructions : Window
 {
@@ -34,7 +35,8 @@ public class Instructions : Window
 
     internal static string Read(string keyword)
     {
-        string file = Path.Combine(Constants.applicationPath, "Instructions", keyword + ".txt");
-        return File.Exists(file) ? File.ReadAllText(file) : "No instructions are available for '" + keyword + "'.";
+        string file = Path.Combine(Constants.applicationPath, "Instructions.txt");
+        string line = File.Exists(file) ? File.ReadLines(file).FirstOrDefault(l => l.StartsWith(keyword + "\t")) : null;
+        return line != null ? line.Substring(keyword.Length + 1).Replace("\\n", "\n") : "No instructions are available for '" + keyword + "'.";
     }
 }
