@@ -454,11 +454,12 @@ namespace MelleVan
             if (isok == false)
             {
                 // On cancel the search dialog leaves its message in dialogMessage.
-                ShowMessage(BeldaTec.Variables.dialogMessage, true);
+                ShowMessage(dialog.dialogMessage, true);
                 return;
             }
 
             int selectedAppIx = dialog.selectedApplicationIx;
+            comboBoxApplication.SelectedIndex = applicationList.FindIndex(a => a.AutomationAppId == selectedAppIx);
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace MelleVan
 		{
 			// SelectedIndex can index applicationList because PopulateSelectionList adds each row
 			// to the list and the grid in the same order.
-			this.selectedApplicationIx = this.applicationList[ApplicationSelections.SelectedIndex].ApplicationId;
+			this.selectedApplicationIx = this.applicationList[ApplicationSelections.SelectedIndex].AutomationAppId;
 			this.DialogResult = true;
 			this.Close();
 		}

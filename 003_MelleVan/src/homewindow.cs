@@ -156,11 +156,6 @@ namespace MelleVan
         /// </summary>
         private void Window_Rendered(object sender, EventArgs e)
         {
-            // CountWorkflows and ListSchedule filter on MMLibM.Variables.companyId, which Var
-            // aliases. This must be set before ReviewSchedule and PopulateGrids run.
-            // ContentRendered fires only once, on the first render.
-            Var.companyId = 1;
-
             this.ReviewSchedule();
             this.PopulateGrids();
         }

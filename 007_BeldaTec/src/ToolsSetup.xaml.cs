@@ -900,7 +900,7 @@ namespace BeldaTec {
             }
             // All saved, so notify the world
             PreferencesStartup preferences = new PreferencesStartup();
-            preferences.Update(preferencesList);
+            preferences.Update(newList);
             return true;
         }
 

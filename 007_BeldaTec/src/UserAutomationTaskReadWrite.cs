@@ -223,7 +223,7 @@ namespace BeldaTec
                     model.Used                  = true;
 
                     // Insert at the correct place
-                    if (model.ValueSeq < 0 || model.ValueSeq > 6)
+                    if (model.ValueSeq < 0 || model.ValueSeq > 5)
                         throw new ArgumentException("Unexpected value sequence");
                     else
                         valueList[model.ValueSeq] = model;
