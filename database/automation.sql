@@ -70,6 +70,14 @@ CREATE TABLE [dbo].[UserAutomationApps] (
   [Instructions] nvarchar(4000) NOT NULL, [DisabledInd] bit NOT NULL,
   CONSTRAINT [PK_UserAutomationApps] PRIMARY KEY ([CompanyId], [AutomationAppId]));
 
+-- The idle helpers ([MMMain] RefApplicationExecutable 2/1-5), whose parameters the Process dialog's Assist fills.
+INSERT INTO [dbo].[UserAutomationApps] ([CompanyId], [AutomationAppId], [ApplicationId], [ExecutableId], [AutomationAppName], [ShortName], [CommandFolder], [CommandExec], [CommandParameters], [Description], [Instructions], [DisabledInd]) VALUES
+  (1, 1, 2, 1, N'Idle Bird', N'Bird', N'', N'MMIdleBird.exe', N'', N'Idle helper', N'', 0),
+  (1, 2, 2, 2, N'Idle Car', N'Car', N'', N'MMIdleCar.exe', N'', N'Idle helper', N'', 0),
+  (1, 3, 2, 3, N'Idle Time', N'Time', N'', N'MMIdleTime.exe', N'', N'Idle helper', N'', 0),
+  (1, 4, 2, 4, N'Idle Player', N'Player', N'', N'MMIdlePlayer.exe', N'', N'Idle helper', N'', 0),
+  (1, 5, 2, 5, N'Idle Browser', N'Browser', N'', N'MMIdleBrowser.exe', N'', N'Idle helper', N'', 0);
+
 CREATE TABLE [dbo].[SysAutomationJobLog] (
   [AutomationJobLogId] int IDENTITY(1,1) NOT NULL PRIMARY KEY, [CompanyId] int NOT NULL, [WorkflowId] int NOT NULL,
   [ViaLauncherInd] bit NOT NULL, [ViaWinServiceInd] bit NOT NULL, [StartTime] datetime NOT NULL, [EndTime] datetime NOT NULL,

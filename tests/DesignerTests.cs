@@ -64,7 +64,6 @@ public class DesignerTests
     {
         UserAutomationApp apps = new UserAutomationApp(); List<UserAutomationAppModel> list = new();
         Assert.True(apps.Insert(new UserAutomationAppModel { AutomationAppName = "Zip Tool", ShortName = "Zip", CommandExec = "zip.exe", Description = "packs" }, out _));
-        Assert.True(apps.Insert(new UserAutomationAppModel { ApplicationId = 2, ExecutableId = 1, AutomationAppName = "Bird run", ShortName = "B" }, out _));
         Assert.True(apps.Read(-1, ref list, "zip"));
         UserAutomationAppModel zip = Assert.Single(list);
         zip.Description = "packs files";
@@ -72,7 +71,8 @@ public class DesignerTests
         Assert.True(apps.Read(zip.AutomationAppId, ref list, ""));
         Assert.Equal("packs files", Assert.Single(list).Description);
         Assert.True(apps.ReadExternal(2, ref list, ""));
-        Assert.Equal(("Idle Bird", "MMIdleBird.exe", 2), (Assert.Single(list).AutomationAppName, list[0].CommandExec, list[0].ExternalAppId));
+        Assert.Equal(5, list.Count);
+        Assert.Equal(("Idle Bird", "MMIdleBird.exe", 2), (list[0].AutomationAppName, list[0].CommandExec, list[0].ExternalAppId));
         Assert.False(apps.Update(new UserAutomationAppModel { AutomationAppId = 999 }, out message));
     }
 

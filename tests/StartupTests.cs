@@ -1,5 +1,11 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Text.RegularExpressions;
 using MMLibD;
 using MMLibL;
 using MMLibM;
@@ -104,5 +110,20 @@ public class StartupTests
     {
         Assert.False(new SpinOffs().SpinMine("nosuchprogram", out string message, out _));
         Assert.Contains("not installed", message);
+    }
+
+    [Fact]
+    public void EachProgramStartsOnAPageItsBuildHolds()
+    {
+        string root = Path.GetDirectoryName(SqlServerStandIn.StandInServer.FindScripts(AppContext.BaseDirectory));
+        foreach (string[] program in new[] { new[] { "001_ZalneTor/src/Inventory", "ZalneTor" }, new[] { "002_SelnoTec/src", "SelnoTec" },
+            new[] { "003_MelleVan/src/Inventory", "MelleVan" }, new[] { "004_MMAutoLauncher/src", "MMAutoLauncher" },
+            new[] { "005_RenteTor/src", "RenteTor" }, new[] { "006_EvdeNex/src", "EvdeNex" } })
+        {
+            string uri = Regex.Match(File.ReadAllText(Path.Combine(root, program[0], "App.xaml")), "StartupUri=\"([^\"]*)\"").Groups[1].Value;
+            Assembly built = Assembly.LoadFile(Path.Combine(root, "bin", "Debug", program[1] + ".dll"));
+            using ResourceReader pages = new ResourceReader(built.GetManifestResourceStream(program[1] + ".g.resources"));
+            Assert.Contains(uri.ToLowerInvariant().Replace(".xaml", ".baml"), pages.Cast<DictionaryEntry>().Select(e => "/" + e.Key));
+        }
     }
 }
