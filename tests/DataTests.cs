@@ -208,7 +208,10 @@ public sealed class DataTests(SqlServerFixture db)
         Assert.True(new UserAutomationNotifyReadWrite().Insert(ref notify, out _));
         var (taskList, links, notifyList) = Children(id);
         string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
-        File.WriteAllText(file, JsonConvert.SerializeObject(new UserAutomationImportExport { Workflow = Read(id), TaskList = taskList, ConnectList = links, NotifyList = notifyList }));
+        // Two tasks' report rows, their ids out of list order.
+        List<UserAutomationReportModel> reports = new() { new() { WorkflowId = id, TaskId = tasks[2].TaskId, ReportId = 1, ReportFile = "end.csv" },
+            new() { WorkflowId = id, TaskId = tasks[1].TaskId, ReportId = 0, ReportFile = "step.csv" } };
+        File.WriteAllText(file, JsonConvert.SerializeObject(new UserAutomationImportExport { Workflow = Read(id), TaskList = taskList, ConnectList = links, ReportList = reports, NotifyList = notifyList }));
         // The job is then renamed and loses its End step.
         UserAutomationWorkflowModel changed = Read(id);
         changed.WorkflowName = "Changed";
@@ -230,6 +233,9 @@ public sealed class DataTests(SqlServerFixture db)
         Assert.Equal(taskList.Select(t => (t.TaskId, t.TaskType)), restoredTasks.Select(t => (t.TaskId, t.TaskType)));
         Assert.Equal(links.Select(c => (c.ConnectId, c.TaskId, c.NextTaskId)), restoredLinks.Select(c => (c.ConnectId, c.TaskId, c.NextTaskId)));
         Assert.Equal((notify[0].NotifyId, tasks[1].TaskId), restoredNotify.Select(n => (n.NotifyId, n.TaskId)).Single());
+        List<UserAutomationReportModel> restoredReports = new();
+        Assert.True(new UserAutomationReportReadWrite().Read(id, ref restoredReports));
+        Assert.Equal(new[] { "end.csv", "step.csv" }, restoredReports.Select(r => r.ReportFile).OrderBy(f => f));
     }
 
     [Fact]

@@ -33,7 +33,10 @@ public class ScheduleTests
         UserAutomationWorkflowModel interval = new UserAutomationWorkflowModel { FrequencyKeyword = "oninterval", IntervalMonths = 1, IntervalDays = 1 };
         List<DateTime> stepped = Forecast(interval, start, start, new DateTime(2026, 6, 1), out TimeSpan span);
         Assert.Equal(TimeSpan.FromDays(1), span);
-        Assert.Equal(new[] { new DateTime(2026, 2, 1, 8, 0, 0), new DateTime(2026, 3, 2, 8, 0, 0), new DateTime(2026, 4, 3, 8, 0, 0) }, stepped.GetRange(0, 3));
+        Assert.Equal(new[] { new DateTime(2026, 3, 1, 8, 0, 0), new DateTime(2026, 4, 2, 8, 0, 0), new DateTime(2026, 5, 3, 8, 0, 0) }, stepped.GetRange(0, 3));
+        interval.IntervalDays = 0;
+        List<DateTime> months = Forecast(interval, start, start, new DateTime(2026, 4, 1), out _);
+        Assert.Equal(new[] { new DateTime(2026, 2, 28, 8, 0, 0), new DateTime(2026, 3, 28, 8, 0, 0) }, months.GetRange(0, 2));
     }
 
     [Fact]

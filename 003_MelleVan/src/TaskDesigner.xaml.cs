@@ -374,6 +374,7 @@ namespace MelleVan
             startIx = 0;
             processIx = 1;
             endIx = 2;
+            workIx = taskList.Count - 1;
 
             if(!new UserAutomationConnectReadWrite().Read(inWorkflowId, ref connectList))
             {

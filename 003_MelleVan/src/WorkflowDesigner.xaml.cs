@@ -2216,7 +2216,7 @@ namespace MelleVan
       dropPoint = new Point();
       dropPoint.X = valueList[ix].ControlLeft + this.canvasLeft;
       dropPoint.Y = valueList[ix].ControlTop + this.canvasTop;
-      if (!CreateTaskControl("Value", "WorkflowValue", ref dropPoint))
+      if (!CreateValueControl("Value", "WorkflowValue", dropPoint))
         return false;
 
       dragControl = decisionControl;

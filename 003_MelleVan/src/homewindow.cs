@@ -688,6 +688,7 @@ namespace MelleVan
                 sr.Delete(newWorkflowId);
 
                 MMLibM.MessageBox.Show(this, message);
+                return;
             }
 
             f = sr.Update(ie_import, toStatus, ie_export, out message);

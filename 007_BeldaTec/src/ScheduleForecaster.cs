@@ -124,20 +124,19 @@ namespace BeldaTec
                     break;
             }
 
-            // Handled after the switch. A zero span would never advance, so the method returns
-            // with an empty list.
+            // Handled after the switch. A zero span without months would never advance, so the
+            // method returns with an empty list.
             if (workflow.FrequencyKeyword == "oninterval")
             { 
-                if (jobSpan == new TimeSpan(0, 0, 0, 0, 0))
+                if (jobSpan == new TimeSpan(0, 0, 0, 0, 0) && workflow.IntervalMonths == 0)
                     return jobSpan;
 
-                monthStep = -1;
                 while (scheduledDateTime <= endDateTime || pendingDates.Count <= minCount)
                 {
                     if (workflow.IntervalMonths > 0)
-                        scheduledDateTime = scheduledDateTime.AddMonths(Math.Min(++monthStep, 1) * workflow.IntervalMonths);
-                    // The span is added before the first check, so the first candidate is
-                    // startDateTime plus jobSpan, never startDateTime itself.
+                        scheduledDateTime = scheduledDateTime.AddMonths(workflow.IntervalMonths);
+                    // The months and span are added before the first check, so the first candidate
+                    // is one interval after startDateTime, never startDateTime itself.
                     scheduledDateTime = scheduledDateTime + jobSpan;
                     if (scheduledDateTime >= currDateTime)
                         pendingDates.Add(scheduledDateTime);
