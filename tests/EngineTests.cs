@@ -127,9 +127,11 @@ public sealed class EngineTests : IDisposable
             Step("End"), Step("Fail") },
         new[] { (0, 1), (1, 2), (2, 3), (2, 4), (3, 5), (5, 6), (6, 7), (4, 8) }, (0, bob), (5, ann), (6, bob));
 
-    // Calls the engine as the launcher's polling and 200 ms clock timers do, until the job of
-    // workflowId has ended or failed and the mails expected have come in.
-    private SysAutomationJobReportModel Run(SubmissionEngine engine, int workflowId, int mails)
+    private SysAutomationJobReportModel Run(SubmissionEngine engine, int workflowId, int mails) => Assert.Single(Runs(engine, workflowId, mails, 1));
+
+    // Calls the engine as the launcher's polling and 200 ms clock timers do, until the runs of
+    // workflowId have ended or failed and the mails expected have come in.
+    private List<SysAutomationJobReportModel> Runs(SubmissionEngine engine, int workflowId, int mails, int runs)
     {
         List<SysAutomationJobReportModel> log = new List<SysAutomationJobReportModel>();
         for (DateTime end = DateTime.UtcNow.AddSeconds(15); DateTime.UtcNow < end; Thread.Sleep(200))
@@ -137,10 +139,10 @@ public sealed class EngineTests : IDisposable
             engine.DispatcherDriver(out _);
             engine.ClockTimerDriver(out _);
             Assert.True(new SysAutomationJobLog().Read(0, 0, MMLibD.Constants.emptyDate, MMLibD.Constants.ultimateDate, ref log, -1, workflowId));
-            if (log.Count > 0 && log[0].Status != "Submitted" && smtp.Count >= mails)
+            if (log.Count == runs && log.All(j => j.Status != "Submitted") && smtp.Count >= mails)
                 break;
         }
-        return Assert.Single(log);
+        return log;
     }
 
     private static List<SysAutomationStepReportModel> Steps(SysAutomationJobReportModel job)
@@ -219,6 +221,24 @@ public sealed class EngineTests : IDisposable
         Assert.True(process.HasExitedInd);
         Assert.Equal("Overrun Job Terminated", process.Message);
         Assert.Matches("Overrun Job Warning(.|\n)*Overrun Job Terminated", string.Join("\n", smtp.Subjects("bob@example.com")));
+    }
+
+    [Fact]
+    public void ConcurrentRunsOfOneJobEndWithTheirOwnTimes()
+    {
+        UserAutomationWorkflowModel job = Scheduled(1, DateTime.UtcNow);
+        job.ConcurrentRunInd = true;
+        // The run that makes the folder takes 3 s; the other finds it made and ends at once.
+        string mark = Path.Combine(folder, "first");
+        int workflowId = SaveJob(job, new[] { Step("Start"),
+            Step("Process", s => { s.CommandExec = "/bin/sh"; s.CommandParameters = $"-c \"mkdir {mark} 2>/dev/null && sleep 3; exit 0\""; }), Step("End") },
+            new[] { (0, 1), (1, 2) });
+        Assert.True(new SysPendingReadWrite().Insert(workflowId, new List<DateTime> { DateTime.UtcNow.AddSeconds(-1) }, out _));
+
+        List<SysAutomationJobReportModel> runs = Runs(Launch(), workflowId, 0, 2);
+
+        Assert.Equal(new[] { "Ended", "Ended" }, runs.Select(r => r.Status));
+        Assert.Equal(new[] { false, true }, runs.Select(r => r.EndTime - r.StartTime >= TimeSpan.FromSeconds(3)).OrderBy(b => b));
     }
 
     [Fact]

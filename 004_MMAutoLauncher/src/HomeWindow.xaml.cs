@@ -307,6 +307,7 @@ gridInterval.Visibility = Visibility.Collapsed;
 labelStatus.Content = "Active";
 isActive = true;
 buttonStart.Visibility = Visibility.Collapsed; 
+buttonPause.Visibility = Visibility.Visible;
 // The interval is re-read from preferences so that a change saved through the interval panel
 // survives the refresh.
 dispatcherTimer.Interval = BeldaTec.Preferences.launcherPollingInterval;

@@ -76,9 +76,6 @@ namespace EvdeNex
 
       // Set in the constructor, ahead of the report reads in Window_Rendered.
       BeldaTec.Constants.automationConnectionString = DBFunctions.GetConnectionString("automation");
-
-      // Old reports are removed before any new ones are written.
-      DeleteDriver();
     }
 
     private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
@@ -129,6 +126,9 @@ namespace EvdeNex
       // Kept ahead of the report checks below, which all read BeldaTec.Preferences.
       PreferencesStartup preferencesStartup = new();
       preferencesStartup.Update(MMLibM.Preferences.preferencesList);
+
+      // Old reports are removed before any new ones are written.
+      DeleteDriver();
 
       SysPendingReadWrite sysPendingReadWrite = new();
 
@@ -609,7 +609,7 @@ namespace EvdeNex
           string viaString;
           // An explicit SubmitVia wins; otherwise the label comes from the two flags, with both
           // set giving the combined label.
-          if (pendingList[i].SubmitVia != "")
+          if (!string.IsNullOrEmpty(pendingList[i].SubmitVia))
             viaString = pendingList[i].SubmitVia;
           else if (pendingList[i].ViaLauncherInd && pendingList[i].ViaWinServiceInd)
             viaString = "Win Service or Launcher";

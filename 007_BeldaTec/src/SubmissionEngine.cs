@@ -47,8 +47,8 @@ namespace BeldaTec {
         public List<SysAutomationPendingModel> launcherPending = new List<SysAutomationPendingModel>();
         public List<SysAutomationPendingModel> winServicePending = new List<SysAutomationPendingModel>();
         /// <summary>
-        /// Job log entries are found by WorkflowId alone; step log entries by job log id and step
-        /// log id.
+        /// Job log entries are found by their run's job log id; step log entries by job log id
+        /// and step log id.
         /// </summary>
         private List<SysAutomationJobLogModel> automationJobLog = new List<SysAutomationJobLogModel>();
         private List<SysAutomationStepLogModel> automationStepLog = new List<SysAutomationStepLogModel>();
@@ -427,12 +427,11 @@ namespace BeldaTec {
 
             // remove ended or failed process jobs
             for (int ix = processJobs.Count - 1; ix >= 0; ix--) {
-                // The loop runs backwards so RemoveAt does not shift entries not yet visited. Job
-                // log entries are dropped by WorkflowId, which removes every in-memory entry for
-                // that workflow.
+                // The loop runs backwards so RemoveAt does not shift entries not yet visited. The
+                // run's own job log entry is dropped with it.
                 if (processJobs[ix].jobEnded || processJobs[ix].jobFailed) {
                     for (int jx = automationJobLog.Count - 1; jx >= 0; jx--)
-                        if (automationJobLog[jx].WorkflowId == processJobs[ix].workflow.WorkflowId)
+                        if (automationJobLog[jx].AutomationJobLogId == processJobs[ix].AutomationJobLogId)
                             automationJobLog.RemoveAt(jx);
                     processJobs.RemoveAt(ix);
                 }
@@ -956,10 +955,10 @@ namespace BeldaTec {
             processJobs[processIx].jobEndTime = DateTime.UtcNow;
             processJobs[processIx].jobEnded = true;
 
-            // Every in-memory job log entry with this WorkflowId is updated and saved.
-            // JobClosedInd is set only on a normal end.
+            // The run's own job log entry is updated and saved. JobClosedInd is set only on a
+            // normal end.
             for (int ix = 0; ix < automationJobLog.Count; ix++)
-                if (automationJobLog[ix].WorkflowId == processJobs[processIx].workflow.WorkflowId) {
+                if (automationJobLog[ix].AutomationJobLogId == processJobs[processIx].AutomationJobLogId) {
                     automationJobLog[ix].EndTime = processJobs[processIx].jobEndTime;
                     automationJobLog[ix].JobEndedInd = true;
                     automationJobLog[ix].JobClosedInd = true;
@@ -983,7 +982,7 @@ namespace BeldaTec {
             processJobs[processIx].jobFailed = true;
 
             for (int ix = 0; ix < automationJobLog.Count; ix++)
-                if (automationJobLog[ix].WorkflowId == processJobs[processIx].workflow.WorkflowId) {
+                if (automationJobLog[ix].AutomationJobLogId == processJobs[processIx].AutomationJobLogId) {
                     automationJobLog[ix].EndTime = processJobs[processIx].jobEndTime;
                     automationJobLog[ix].JobFailedInd = true;
                     automationJobLog[ix].Message = processJobs[processIx].jobMessage;
@@ -1022,7 +1021,7 @@ namespace BeldaTec {
 
             // update the log to indicate the job failed
             for (int ix = 0; ix < automationJobLog.Count; ix++)
-                if (automationJobLog[ix].WorkflowId == processJobs[processIx].workflow.WorkflowId) {
+                if (automationJobLog[ix].AutomationJobLogId == processJobs[processIx].AutomationJobLogId) {
                     automationJobLog[ix].EndTime = processJobs[processIx].jobEndTime;
                     automationJobLog[ix].JobFailedInd = true;
                     automationJobLog[ix].Message = message;
