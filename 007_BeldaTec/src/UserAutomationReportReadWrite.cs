@@ -145,8 +145,10 @@ namespace BeldaTec
                     command.Parameters.AddWithValue("@WorkflowId", model[i].WorkflowId);
                     command.Parameters.AddWithValue("@TaskId", model[i].TaskId);
                     // ReportId is the position in the list, counted across all tasks: three models
-                    // get 0, 1 and 2 even if they belong to different tasks. Read orders by TaskId
-                    // then ReportId, so list order comes back within each task.
+                    // get 0, 1 and 2 even if they belong to different tasks, and keep it, as
+                    // Restore's Update matches on it. Read orders by TaskId then ReportId, so list
+                    // order comes back within each task.
+                    model[i].ReportId = i;
                     command.Parameters.AddWithValue("@ReportId", i);
                     command.Parameters.AddWithValue("@ReportFile", model[i].ReportFile);
                     command.Parameters.AddWithValue("@UserId", MMLibM.Variables.userId);

@@ -218,9 +218,6 @@ namespace BeldaTec
                 message = errorMessage;
                 return false;
             }
-            // The rows are stored with their list positions as ReportId, which Update matches on.
-            for (int index = 0; index < wipDataModel.ReportList.Count; index++)
-                wipDataModel.ReportList[index].ReportId = index;
             // Insert notification
             List<UserAutomationNotifyModel> notifyModels = new List<UserAutomationNotifyModel>();
             // notifyModels likewise refers to the same list as NotifyList.
