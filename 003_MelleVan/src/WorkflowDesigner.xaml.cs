@@ -2214,8 +2214,8 @@ namespace MelleVan
 
       Point dropPoint;
       dropPoint = new Point();
-      dropPoint.X = valueList[ix].ControlLeft + this.canvasLeft;
-      dropPoint.Y = valueList[ix].ControlTop + this.canvasTop;
+      dropPoint.X = valueList[ix].ControlLeft + widthValue/2.00;
+      dropPoint.Y = valueList[ix].ControlTop + heightValue/2.00;
       if (!CreateValueControl("Value", "WorkflowValue", dropPoint))
         return false;
 

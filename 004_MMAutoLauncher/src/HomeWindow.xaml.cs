@@ -305,6 +305,7 @@ DisplaySubmissionsList();
 gridWinService.Visibility = Visibility.Collapsed;
 gridInterval.Visibility = Visibility.Collapsed;
 labelStatus.Content = "Active";
+labelStatus.Foreground = Brushes.Green;
 isActive = true;
 buttonStart.Visibility = Visibility.Collapsed; 
 buttonPause.Visibility = Visibility.Visible;
