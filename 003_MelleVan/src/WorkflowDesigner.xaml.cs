@@ -2133,7 +2133,7 @@ namespace MelleVan
         completed = ValueDelete(taskFunc, connectFunc, valueList[0].ValueTaskId, out message);
       else if (valueList[0].Add)
         {
-        valueList[0].ControlLeft = canvasLeft - widthValue/2.00;
+        valueList[0].ControlLeft = canvasLeft;
         valueList[0].ControlTop = canvasTop;
         completed = ValueInsert(taskFunc, connectFunc, 0, decisionIx, out message);
         }
