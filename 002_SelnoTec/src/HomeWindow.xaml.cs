@@ -859,7 +859,7 @@ namespace SelnoTec  // WPF
             BuildSubmissionsList();
             DisplaySubmissionsList();
 
-            gridWinService.Visibility = Visibility.Hidden;
+            gridWinService.Visibility = radioRunService.IsChecked == true ? Visibility.Visible : Visibility.Hidden;
 
             // Open popups are rebuilt too, so they follow the newly selected environment or the
             // refreshed data.
