@@ -458,11 +458,12 @@ namespace MelleVan
                 newWorkflow.FailSoundId = soundList[comboBoxBeep.SelectedIndex].SoundId;
             }
 
-            // When no difference is found, this returns before the contact step too. Contacts are
-            // written only after a workflow write.
+            // When no difference is found, the workflow write is skipped and only the contact
+            // step runs.
             if (EditCompareWorkflows.Compare(Variables.dialogWorkflow, newWorkflow))
             {
-                return true; // Nothing to update
+                if (newWorkflow.FailUseDefaultContactsInd) return DeleteContacts();
+                return SaveContacts();
             }
 
             // Any change marks the workflow as a draft and tells the caller something was updated.
@@ -517,7 +518,17 @@ namespace MelleVan
             string sqlStmt = "";
             using (SqlConnection conn = new SqlConnection(BeldaTec.Constants.automationConnectionString))
             {
-                conn.Open();
+                try
+                {
+                    conn.Open();
+                }
+                catch (Exception ex)
+                {
+                    ShowMessage(msgSaveFailed);
+                    LogMessage.Log(new LogMessageModel() { Location = myClass,
+                        Message = ex.Message, SilentInd = true});
+                    return false;
+                }
                 SqlCommand cmd = conn.CreateCommand();
                 SqlTransaction trans = conn.BeginTransaction("DeleteNotifications");
                 cmd.Connection = conn;
