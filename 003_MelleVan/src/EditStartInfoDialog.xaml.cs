@@ -102,8 +102,14 @@ namespace MelleVan
 
             // Disabled before the save so a second click cannot start another write.
             buttonNext.IsEnabled = false;
+            buttonSave.IsEnabled = false;
 
-            if (SaveJob() == false) return;
+            if (SaveJob() == false)
+            {
+                buttonNext.IsEnabled = true;
+                buttonSave.IsEnabled = true;
+                return;
+            }
 
             // Set for both Save and Next, since both buttons use this handler.
             BeldaTec.Variables.dialogAction = "Next";
