@@ -255,7 +255,7 @@ namespace MelleVan
                 radioBuildFailedNo.IsChecked = true;
             }
             // A zero component leaves its box empty, and ValidateJob reads an empty box back as 0.
-            int num = newWorkflow.OverrunWarningAfter.Hours;
+            int num = (int)newWorkflow.OverrunWarningAfter.TotalHours;
             if (num >0)
             {
                 textRunOnWarningHH.Text = num.ToString();
@@ -265,7 +265,7 @@ namespace MelleVan
             {
                 textRunOnWarningMM.Text = num.ToString();
             }
-            num = newWorkflow.OverrunTerminateAfter.Hours;
+            num = (int)newWorkflow.OverrunTerminateAfter.TotalHours;
             if (num > 0)
             {
                 textRunOnTerminateHH.Text = num.ToString();
