@@ -626,10 +626,10 @@ namespace MelleVan
 
                 myRanges.Add(myRow);
 
-                if (lowRange > newDecisions[ix].ExitCode)
-                { lowRange = newDecisions[ix].ExitCode; }
-                if (highRange < newDecisions[ix].ExitCode)
-                { highRange = newDecisions[ix].ExitCode; }
+                if (lowRange > myRow.FromCode)
+                { lowRange = myRow.FromCode; }
+                if (highRange < myRow.ToCode)
+                { highRange = myRow.ToCode; }
             }
 
             List<FromToModel> orderedRanges = new List<FromToModel>();
@@ -641,10 +641,10 @@ namespace MelleVan
             // short circuit out if nothing was entered
             newDecisions[0].Used = false;
 
-            // Whether "Other" is needed is decided from the raw exit codes, not from the range
-            // ends. With no conditions, lowRange stays at 2^31, so Other is needed. With only "LE
-            // 5", lowRange is 5, so Other is needed. The gap scan below only matters when some
-            // condition uses code 0 and some uses 2^31 or above.
+            // Whether "Other" is needed is decided from the range ends, not from the raw exit
+            // codes. With no conditions, lowRange stays at 2^31, so Other is needed. With only "LE
+            // 5", highRange is 5, so Other is needed. The gap scan below only matters when some
+            // range reaches code 0 and some reaches 2^31 or above.
             if (lowRange > 0 || highRange < 2147483648)
             { newDecisions[0].Used = true; }
 
