@@ -427,8 +427,11 @@ namespace MelleVan
         /// </summary>
         private void PopulateScreen()
         {
-            textTaskShortName.Text = newTask.TaskShortName;
-            textTaskName.Text = newTask.TaskName;
+            if (!started)
+            {
+                textTaskShortName.Text = newTask.TaskShortName;
+                textTaskName.Text = newTask.TaskName;
+            }
             // Rows are rebuilt on every call, so a toggled Selected value shows in the check box
             // column at once, and the Selected and Not selected filters apply to it straight away.
             contactSelections.Items.Clear();
@@ -656,7 +659,21 @@ namespace MelleVan
             string saveQuery = "";
             using (SqlConnection conn = new SqlConnection(BeldaTec.Constants.automationConnectionString))
             {
-                conn.Open();
+                try
+                {
+                    conn.Open();
+                }
+                catch (Exception excp)
+                {
+                    ShowMessage(msgSaveFailed);
+                    LogMessage.Log(new LogMessageModel()
+                    {
+                        Location = myClass,
+                        Message = excp.Message,
+                        SilentInd = true,
+                    });
+                    return false;
+                }
 
                 SqlCommand cmd = conn.CreateCommand();
                 // The delete runs in its own transaction. On any exception it is rolled back, and
