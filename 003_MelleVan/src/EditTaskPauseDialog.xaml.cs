@@ -112,6 +112,9 @@ namespace MelleVan
         /// </summary>
         private bool Save()
         {
+            newTask.TaskName = Stringing.PrepNameString(textTaskName.Text.Trim());
+            newTask.TaskShortName = Stringing.PrepNameString(textTaskShortName.Text.Trim());
+
             // any changes?
             if (newTask.TaskId >= 0 && EditCompareTasks.Compare(Variables.dialogTask, newTask))
             {
