@@ -750,6 +750,7 @@ namespace MelleVan
             {
                 if (newTask.AutomationAppId == applicationList[i].AutomationAppId)
                 {
+                    selectedApplicationIx = i;
                     comboBoxApplication.SelectedIndex = i;
                     break;
                 }
@@ -866,7 +867,7 @@ namespace MelleVan
             }
 
             // get the (valid) selected item
-            if (comboBoxApplication.SelectedIndex > 0)
+            if (comboBoxApplication.SelectedIndex >= 0)
             {
                 selectedApplicationIx = comboBoxApplication.SelectedIndex;
                 newTask.AutomationAppId = applicationList[selectedApplicationIx].AutomationAppId;
