@@ -347,16 +347,19 @@ namespace MelleVan
 
         private void PopulateScreen()
         {
-            textTaskShortName.Text = newTask.TaskShortName;
-            textTaskName.Text = newTask.TaskName;
-
-            // Only names not already listed are added, so repeated calls don't duplicate entries.
-            // Empty names are skipped.
-            foreach (string s in newTask.ReportFiles)
+            if (!started)
             {
-                if (s != "" && !comboBoxFileName.Items.Contains(s))
+                textTaskShortName.Text = newTask.TaskShortName;
+                textTaskName.Text = newTask.TaskName;
+
+                // Only names not already listed are added, so repeated calls don't duplicate entries.
+                // Empty names are skipped.
+                foreach (string s in newTask.ReportFiles)
                 {
-                    comboBoxFileName.Items.Add(s);
+                    if (s != "" && !comboBoxFileName.Items.Contains(s))
+                    {
+                        comboBoxFileName.Items.Add(s);
+                    }
                 }
             }
 
@@ -572,7 +575,16 @@ namespace MelleVan
 
             using (System.Data.SqlClient.SqlConnection myConnection = new System.Data.SqlClient.SqlConnection(BeldaTec.Constants.automationConnectionString))
             {
-                myConnection.Open();
+                try
+                {
+                    myConnection.Open();
+                }
+                catch (Exception e)
+                {
+                    ShowMessage(msgSaveFailed, true);
+                    LogMessage.Log(new LogMessageModel() { Location = myClass, Message = e.Message, SilentInd = true, Query = query });
+                    return false;
+                }
                 System.Data.SqlClient.SqlCommand myCommand = myConnection.CreateCommand();
                 // The delete runs in a transaction and is rolled back on any exception. The using
                 // block disposes the connection either way.
