@@ -111,6 +111,8 @@ namespace MelleVan
 
     private bool Save()
     {
+      newTask.TaskName = Stringing.PrepNameString( textTaskName.Text.Trim() );
+      newTask.TaskShortName = Stringing.PrepNameString( textTaskShortName.Text.Trim() );
       // Only a stored task (id 0 or more) is compared with Variables.dialogTask; when nothing
       // differs, it returns success without writing.
       if ( newTask.TaskId >= 0 )
