@@ -153,7 +153,7 @@ namespace MelleVan
             buttonBack.IsEnabled = false;
             buttonNext.IsEnabled = false;
 
-            if (!Save()) { return; }
+            if (!Save()) { buttonBack.IsEnabled = true; buttonNext.IsEnabled = true; return; }
 
             // The Save button also reports "Next", so the caller sees the same action from Save
             // and Next.
@@ -177,7 +177,7 @@ namespace MelleVan
             buttonBack.IsEnabled = false;
             buttonNext.IsEnabled = false;
 
-            if (!Save()) { return; }
+            if (!Save()) { buttonBack.IsEnabled = true; buttonNext.IsEnabled = true; return; }
 
             BeldaTec.Variables.dialogAction = "Back";
 
