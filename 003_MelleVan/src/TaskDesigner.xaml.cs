@@ -86,6 +86,8 @@ namespace MelleVan
                 // leaving the reason in homeReturningMessage.
                 if(!FirstWorkflow())
                 {
+                    isClosing = true;
+                    ReturnToParent();
                     Close();
                     return;
                 }
@@ -94,6 +96,8 @@ namespace MelleVan
             {
                 if(!ReadWorkflow())
                 {
+                    isClosing = true;
+                    ReturnToParent();
                     Close();
                     return;
                 }
@@ -110,6 +114,8 @@ namespace MelleVan
             {
                 if(!FirstWorkflowContinue())
                 {
+                    isClosing = true;
+                    ReturnToParent();
                     Close();
                     return;
                 }
@@ -120,9 +126,15 @@ namespace MelleVan
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // A close from the title bar goes through CancelMaint; isClosing keeps the Finish and
-            // Cancel paths from running it a second time.
-            if(!isClosing) CancelMaint();
+            // A close from the title bar sets the cancelled message and shows the parent; isClosing
+            // keeps the Finish, Cancel and failure paths from running it a second time.
+            if(!isClosing)
+            {
+                isClosing = true;
+                MMLibM.Variables.homeReturningMessage = inWorkflowId < 0 ? "Task adding cancelled" : "Task editing cancelled";
+                Display.RestoreWindowCoordinates(this, inParent);
+                inParent.Show();
+            }
         }
 
 /* application user events */
@@ -144,7 +156,7 @@ namespace MelleVan
                 return;
             }
 
-            // Set before Close so Window_Closing skips CancelMaint and the saved job's return
+            // Set before Close so Window_Closing skips its cancel and the saved job's return
             // message is not replaced by a cancelled one.
             isClosing = true;
 
@@ -680,7 +692,8 @@ namespace MelleVan
 
         // add connection between start and process
 
-            if(!CreateTaskConnector(taskList[startIx].TaskId, taskList[processIx].TaskId)) return false;
+            if(!ConnectorExists(taskList[startIx].TaskId, taskList[processIx].TaskId)
+                && !CreateTaskConnector(taskList[startIx].TaskId, taskList[processIx].TaskId)) return false;
 
             return true;
         }
@@ -789,14 +802,17 @@ namespace MelleVan
             string errmsg;
             int taskId = -1;
 
-            // Each call inserts an end-task row and stores its id before the process-to-end
+            // An end task not yet stored is inserted and its id kept before the process-to-end
             // connector is created, since that connector needs the id.
-            if(!new UserAutomationTaskReadWrite().Insert(taskList[endIx], ref taskId, out errmsg))
+            if(taskList[endIx].TaskId < 0)
             {
-                return false;
-            }
+                if(!new UserAutomationTaskReadWrite().Insert(taskList[endIx], ref taskId, out errmsg))
+                {
+                    return false;
+                }
 
-            taskList[endIx].TaskId = taskId;
+                taskList[endIx].TaskId = taskId;
+            }
 
             // Set here because no dialog opens for the end task, and RunWizard needs "Next" to
             // move past step 6.
@@ -804,9 +820,15 @@ namespace MelleVan
 
         // add connection between process and end
 
-            if(!CreateTaskConnector(taskList[processIx].TaskId, taskList[endIx].TaskId)) return false;
+            if(!ConnectorExists(taskList[processIx].TaskId, taskList[endIx].TaskId)
+                && !CreateTaskConnector(taskList[processIx].TaskId, taskList[endIx].TaskId)) return false;
 
             return true;
+        }
+
+        private bool ConnectorExists(int taskId, int nextTaskId)
+        {
+            return connectList.Exists(c => c.TaskId == taskId && c.NextTaskId == nextTaskId);
         }
 
 /* shared functions */
