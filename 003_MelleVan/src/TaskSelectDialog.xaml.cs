@@ -80,7 +80,7 @@ namespace MelleVan
         /// </summary>
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            ReportFields fields = (ReportFields)reportResult.SelectedItem;
+            ReportFields fields = (ReportFields)((FrameworkElement)sender).DataContext;
             SelectedWorkflowId = fields.WorkflowId;
             List<UserAutomationWorkflowModel> workArray = new List<UserAutomationWorkflowModel>();
             UserAutomationWorkflowReadWrite workAccess = new UserAutomationWorkflowReadWrite();
