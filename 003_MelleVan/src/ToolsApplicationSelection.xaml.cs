@@ -87,7 +87,7 @@ namespace MelleVan
             ShowMessage("", true);
             // Only non-client rows show an enabled Edit button, so only their ids reach the edit
             // dialog.
-            int appId = ((UserAutomationAppModel)ApplicationSelections.SelectedItem).AutomationAppId;
+            int appId = ((UserAutomationAppModel)((FrameworkElement)sender).DataContext).AutomationAppId;
             gridWhole.IsEnabled = false;
             isVisible = false;
             ToolsApplicationEditDialog dialog = new ToolsApplicationEditDialog(this, appId);
@@ -181,12 +181,12 @@ namespace MelleVan
                 // A row is skipped here when either id is above zero. The next test skips only
                 // when both ids are below zero. So a row with ApplicationId 0 and ExecutableId -1
                 // passes both tests and is listed under every Show option.
-                if ((appRec.ApplicationId > 0 || appRec.ExecutableId > 0) && radioShowClient.IsChecked == true)
+                if ((appRec.ApplicationId > 0 || appRec.ExecutableId > 0) && radioShowNonClient.IsChecked == true)
                 {
                     continue;
                 }
 
-                if ((appRec.ApplicationId < 0 && appRec.ExecutableId < 0) && radioShowNonClient.IsChecked == true)
+                if ((appRec.ApplicationId < 0 && appRec.ExecutableId < 0) && radioShowClient.IsChecked == true)
                 {
                     continue;
                 }
