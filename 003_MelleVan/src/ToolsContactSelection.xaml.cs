@@ -82,7 +82,7 @@ namespace MelleVan
         /// </summary>
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            int contactId = ((UserAutomationContactDisplay)ContactSelections.SelectedItem).ContactId;
+            int contactId = ((UserAutomationContactDisplay)((FrameworkElement)sender).DataContext).ContactId;
             gridWhole.IsEnabled = false;
             isVisible = false;
             ToolsContactEditDialog dialog = new ToolsContactEditDialog(this, contactId);
