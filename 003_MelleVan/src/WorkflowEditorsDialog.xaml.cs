@@ -44,10 +44,10 @@ namespace MelleVan
 
 		private void Select_Click(object sender, RoutedEventArgs e)
 		{
-			// Both cell buttons read the row from reportResult.SelectedItem, not from the button's
-			// own binding.
-			SelectedTaskId = ((UserAutomationEditorsModel)reportResult.SelectedItem).TaskId;
-			SelectedEditKeyword = ((UserAutomationEditorsModel)reportResult.SelectedItem).EditKeyword;
+			// The row is read from the button's own binding, not from reportResult.SelectedItem.
+			UserAutomationEditorsModel clickedRow = (UserAutomationEditorsModel)((FrameworkElement)sender).DataContext;
+			SelectedTaskId = clickedRow.TaskId;
+			SelectedEditKeyword = clickedRow.EditKeyword;
 			Close();
 		}
 
