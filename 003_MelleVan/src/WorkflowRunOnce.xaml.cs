@@ -20,15 +20,14 @@ namespace MelleVan
 		UserAutomationWorkflowModel workflowModel = new UserAutomationWorkflowModel();
 		bool isVisible = true;
 		/// <summary>
-		/// Set before Save or Cancel closes the window, so Window_Closing does not run CancelMaint
-		/// a second time.
+		/// Set before Save or Cancel closes the window, so Window_Closing does not cancel a second
+		/// time.
 		/// </summary>
 		bool isClosing = false;
 		DateTime selectedRunDateTime = MMLibD.Constants.emptyDate;
 		string selectedTimeZone = "";
 		/// <summary>
-		/// Offset of the chosen zone from UTC, taken at the moment Validate runs rather than on the
-		/// run date.
+		/// Offset of the chosen zone from UTC on the entered run date, taken when Validate runs.
 		/// </summary>
 		TimeSpan selectedTimeOffset = new TimeSpan(0, 0, 0, 0, 0);
 		List<TimeZoneInfo> timeZones = new List<TimeZoneInfo>();
@@ -94,9 +93,18 @@ namespace MelleVan
 				buttonSave.IsEnabled = false;
 				ShowMessage("This job is set up for external submission, so it cannot be run this way!", true);
 			}
+			string keptMessage = labelStatusMsg.Content as string ?? "";
 			PopulateTimeZones();
-			BuildHistoryList();
+			bool historyRead = BuildHistoryList();
 			DisplayHistoryList();
+			if (!historyRead)
+			{
+				ShowMessage("An error was encountered; please see the error log", true);
+			}
+			else if (keptMessage != "")
+			{
+				ShowMessage(keptMessage, true);
+			}
 			started = true;
 		}
 
@@ -107,7 +115,9 @@ namespace MelleVan
 		{
 			if (!isClosing)
 			{
-				CancelMaint();
+				MMLibM.Variables.homeReturningMessage = "''Run Once' is cancelled";
+				isClosing = true;
+				ReturnToParent();
 			}
 		}
 
@@ -194,7 +204,7 @@ namespace MelleVan
 		}
 
 		/// <summary>
-		/// Turns the entered wall-clock time into UTC by subtracting the chosen zone's current
+		/// Turns the entered wall-clock time into UTC by subtracting the chosen zone's run-date
 		/// offset. For example, 14:30:00 in a zone at +02:00 gives 12:30:00, which must still be
 		/// later than DateTime.UtcNow. Fields are trimmed and written back so the user sees what
 		/// was checked.
@@ -242,7 +252,7 @@ namespace MelleVan
 				return false;
 			}
 			selectedTimeZone = timeZones[comboBoxTimeZone.SelectedIndex].Id;
-			selectedTimeOffset = timeZones[comboBoxTimeZone.SelectedIndex].GetUtcOffset(DateTime.UtcNow);
+			selectedTimeOffset = timeZones[comboBoxTimeZone.SelectedIndex].GetUtcOffset(selectedRunDateTime);
 			TimeSpan localOffset = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
 			if (comboBoxTimeZone.SelectedIndex < 0)
 			{
