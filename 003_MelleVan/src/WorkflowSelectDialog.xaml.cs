@@ -78,7 +78,7 @@ namespace MelleVan
         private void Select_Click(object sender, RoutedEventArgs e)
         {
             // get workflow id of the workflow selected and fill the model
-            SelectedWorkflowId = ((ReportFields)reportResult.SelectedItem).WorkflowId;
+            SelectedWorkflowId = ((ReportFields)((FrameworkElement)sender).DataContext).WorkflowId;
             List<BeldaTec.UserAutomationWorkflowModel> models = new List<BeldaTec.UserAutomationWorkflowModel>();
             BeldaTec.UserAutomationWorkflowReadWrite ts = new BeldaTec.UserAutomationWorkflowReadWrite();
             bool worked = ts.Read(SelectedWorkflowId, false, false, false, ref models);
