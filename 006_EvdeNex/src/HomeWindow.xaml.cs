@@ -30,8 +30,8 @@ namespace EvdeNex
     private List<UserAutomationWorkflowModel> workflowList = new();
 
     /// <summary>
-    /// Static so the static exception handlers can set it. 9 means a report failed, 8 that the user
-    /// stopped the run, 99 an unhandled exception, and the default 0 means success.
+    /// Static so the static exception handlers can set it. 9 means the start or a report failed,
+    /// 8 that the user stopped the run, 99 an unhandled exception, and the default 0 means success.
     /// </summary>
     private static uint exitCode;
 
@@ -69,6 +69,7 @@ namespace EvdeNex
           failedLocation = startupReturn.FailedLocation;
         MMLibM.MessageBox.Show(this, "Application startup failed! Contact your administrator.  " + failedLocation);
         // Set before Close so the closing handler exits without prompting.
+        exitCode = 9;
         isClosing = true;
         Close();
         return;
