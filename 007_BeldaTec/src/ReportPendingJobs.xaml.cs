@@ -244,6 +244,7 @@ namespace BeldaTec {
       if (comboBoxJobs.SelectedIndex > 0)
         workflowId = workflowList[comboBoxJobs.SelectedIndex];
       BuildJobsCombobox(workflowId);
+      workflowId = comboBoxJobs.SelectedIndex > 0 ? workflowList[comboBoxJobs.SelectedIndex] : -1;
 
       // add jobs triggered by file arrival or ending job; there are no records for these in the pending
       //   delayed jobs queue
@@ -313,6 +314,8 @@ namespace BeldaTec {
             jobsList[i].workflow.CompletedInd == true || //its all done
             jobsList[i].workflow.SuspendedInd == true || //its suspended by the operator
             jobsList[i].workflow.DisabledInd == true) //it has been turned off
+          continue;
+        if (comboBoxJobs.SelectedIndex > 0 && workflowList[comboBoxJobs.SelectedIndex] != jobsList[i].workflow.WorkflowId)
           continue;
 
         // process non-schedule jobs
