@@ -173,8 +173,8 @@ namespace BeldaTec
     {
       ShowMessage("", true);
       int goWithThisAJLId =
-        ((SysAutomationJobReportModel)dataGridReport.SelectedItem).AutomationJobLogId;
-      string workflowName = ((SysAutomationJobReportModel)dataGridReport.SelectedItem).WorkflowName;
+        ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).AutomationJobLogId;
+      string workflowName = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).WorkflowName;
       this.Hide();
       isVisible = false;
       formSteps = new ReportSubmissionSteps(this, goWithThisAJLId, workflowName, true);
