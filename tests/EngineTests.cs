@@ -153,6 +153,23 @@ public sealed class EngineTests : IDisposable
     }
 
     [Fact]
+    public void SetupTestMailIsDeliveredOrReportsItsFailure()
+    {
+        // Setup Options' Test button (ToolsSetup) sends with the typed settings and shows the error.
+        SendEmail mail = new SendEmail();
+        Assert.True(mail.SendTestMail("carl@example.com", "Email Test", "Testing", "127.0.0.1", smtp.Port, 5, false, false,
+            "setup@example.com", "", out string error), error);
+        Assert.Contains("Subject: Email Test", smtp.Subjects("carl@example.com"));
+        TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+        closed.Start();
+        int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+        closed.Stop();
+        Assert.False(mail.SendTestMail("carl@example.com", "Email Test", "Testing", "127.0.0.1", port, 5, false, false,
+            "setup@example.com", "", out error));
+        Assert.NotEqual("", error);
+    }
+
+    [Fact]
     public void ScheduledJobRunsItsProgramBranchesOnTheExitCodeAndMails()
     {
         string report = Path.Combine(folder, "report1.csv");

@@ -156,8 +156,7 @@ namespace BeldaTec
 
             try
             {
-                var state = "send message";
-                smtp.SendAsync(mail, state);
+                smtp.Send(mail);
                 return true;
             }
             catch (Exception ex)
