@@ -162,7 +162,7 @@ namespace BeldaTec
             // model is changed in place: it is trimmed, cut to 1000 characters and flagged.
             model.Message = model.Message.Trim();
             if (model.Message.Length > 1000)
-                MessageBox.Show(model.Message);
+                LogMessage.Log(new LogMessageModel { Location = myClass, Message = model.Message, SilentInd = true });
             if (model.Message.Length > 1000)
             {
                 model.Message = model.Message.Substring(0, 1000);
@@ -186,7 +186,7 @@ namespace BeldaTec
                     int rows = command.ExecuteNonQuery();
 
                     // Finally read to retrieve new AutomationJobLogId 
-                    command.CommandText = "SELECT MAX([AutomationJobLogId]) FROM [dbo].[SysAutomationJobLog] WHERE [CompanyId] = @CompanyId; ";
+                    command.CommandText = "SELECT CAST(@@IDENTITY AS INT); ";
 
                     SqlDataReader reader = command.ExecuteReader();
                     while (reader.Read())
@@ -218,7 +218,7 @@ namespace BeldaTec
             model.MessageTrimmedInd = false;
             model.Message = model.Message.Trim();
             if (model.Message.Length > 1000)
-                MessageBox.Show(model.Message);
+                LogMessage.Log(new LogMessageModel { Location = myClass, Message = model.Message, SilentInd = true });
             if (model.Message.Length > 1000)
             {
                 model.Message = model.Message.Substring(0, 1000);
