@@ -217,7 +217,7 @@ namespace BeldaTec
             model.MessageTrimmedInd = false;
             model.Message = model.Message.Trim();
             if (model.Message.Length > 1000)
-                MMLibM.MessageBox.Show(model.Message);
+                MMLibM.LogMessage.Log(new MMLibD.LogMessageModel { Location = myClass, Message = model.Message, SilentInd = true });
             // For example, a 1200-character message stores its first 1000 characters, with
             // MessageTrimmedInd true.
             if (model.Message.Length > 1000)
@@ -232,7 +232,7 @@ namespace BeldaTec
                 " [CompanyId], [AutomationJobLogId], [WorkflowId], [TaskId], [StartTime], [EndTime], [SubmitFailedInd], [RespondingInd], [HasExitedInd], [ExitCode], [Message], [MessageTrimmedInd], [CreateId], [CreateDate], [UpdateId], [UpdateDate] " +
                 " ) VALUES ( " +
                 " @CompanyId, @AutomationJobLogId, @WorkflowId, @TaskId, @StartTime, @EndTime, @SubmitFailedInd, @RespondingInd, @HasExitedInd, @ExitCode, @Message, @MessageTrimmedInd, @UpdateId, GETUTCDATE(), @UpdateId, GETUTCDATE() " +
-                " ); ";
+                " ); SELECT CAST(SCOPE_IDENTITY() AS INT); ";
             using (SqlConnection connection = new SqlConnection(Constants.automationConnectionString))
             {
                 try
@@ -240,10 +240,8 @@ namespace BeldaTec
                     connection.Open();
                     SqlCommand command = new SqlCommand(inputCommand, connection);
                     SetParameters(command, model);
-                    int count = command.ExecuteNonQuery();
-                    // The command keeps its earlier parameters, so @CompanyId is still bound for
-                    // this query.
-                    command.CommandText = "SELECT MAX([AutomationStepLogId]) FROM [dbo].[SysAutomationStepLog] WHERE [CompanyId] = @CompanyId; ";
+                    // The insert and the id read run in one batch, so the id is that of the row
+                    // inserted here.
                     SqlDataReader data = command.ExecuteReader();
                     while (data.Read())
                         model.AutomationStepLogId = data.GetInt32(0);
@@ -272,7 +270,7 @@ namespace BeldaTec
             model.MessageTrimmedInd = false;
             model.Message = model.Message.Trim();
             if (model.Message.Length > 1000)
-                MMLibM.MessageBox.Show(model.Message);
+                MMLibM.LogMessage.Log(new MMLibD.LogMessageModel { Location = myClass, Message = model.Message, SilentInd = true });
             if (model.Message.Length > 1000)
             {
                 model.Message = model.Message.Substring(0, 1000);
