@@ -76,12 +76,13 @@ namespace MMLibIdle
             }
             
             int seconds = 0;
+            int exitCode = 0;
             // Extra tokens are not loaded, but the first three already are.
             if(parts.Count > 3)
             {
                 ShowMessage("There are too many parameters amd possible loss");
             }
-            else if (textExitCode.Text != "" && !(int.TryParse(textExitCode.Text, out seconds) && seconds >= 0))
+            else if (textExitCode.Text != "" && !(int.TryParse(textExitCode.Text, out exitCode) && exitCode >= 0))
             {
                 ShowMessage("Invalid exit code");
             }
