@@ -824,15 +824,8 @@ namespace SelnoTec  // WPF
         {
             ShowMessage("");
 
-            // The Steps button relies on the grid's current selection. With nothing selected, the
-            // click does nothing.
-            if (reportSubmission.SelectedItem == null)
-            {
-                return;
-            }
-
-            int automationJobLogId = ((SysAutomationJobReportModel)reportSubmission.SelectedItem).AutomationJobLogId;
-            string workflowName = ((SysAutomationJobReportModel)reportSubmission.SelectedItem).WorkflowName;
+            int automationJobLogId = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).AutomationJobLogId;
+            string workflowName = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).WorkflowName;
 
             // The window is hidden rather than closed, so its lists and popups survive. Clearing
             // isVisible makes the next activation show the message left in homeReturningMessage.

@@ -58,9 +58,7 @@ namespace MelleVan
 
 		private void ButtonSelect_Click(object sender, RoutedEventArgs e)
 		{
-			// SelectedIndex can index applicationList because PopulateSelectionList adds each row
-			// to the list and the grid in the same order.
-			this.selectedApplicationIx = this.applicationList[ApplicationSelections.SelectedIndex].AutomationAppId;
+			this.selectedApplicationIx = ((JobApplicationModel)((FrameworkElement)sender).DataContext).AutomationAppId;
 			this.DialogResult = true;
 			this.Close();
 		}

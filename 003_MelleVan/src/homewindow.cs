@@ -450,7 +450,7 @@ namespace MelleVan
         {
             ShowMessage("", true);
 
-            int id = ((IdNamePairModel)(this.gridTask.SelectedItem)).Id;
+            int id = ((IdNamePairModel)((FrameworkElement)sender).DataContext).Id;
 
             Hide();
             this.isVisible = false;
@@ -787,7 +787,7 @@ namespace MelleVan
         {
             ShowMessage("", true);
 
-            int id = ((IdNamePairModel)(this.gridWorkflow.SelectedItem)).Id;
+            int id = ((IdNamePairModel)((FrameworkElement)sender).DataContext).Id;
 
             Hide();
             this.isVisible = false;
@@ -1506,8 +1506,8 @@ namespace MelleVan
         }
         private void ButtonSubmissionDetails_Click(object sender, RoutedEventArgs e)
         {
-            int LogId = ((SysAutomationJobReportModel)(this.reportSubmission.SelectedItem)).AutomationJobLogId;
-            string WorkflowName = ((SysAutomationJobReportModel)(this.reportSubmission.SelectedItem)).WorkflowName;
+            int LogId = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).AutomationJobLogId;
+            string WorkflowName = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).WorkflowName;
 
             // The details window replaces this one, so isVisible is cleared and the grids reload
             // when it returns.

@@ -101,8 +101,7 @@ namespace BeldaTec
 
         private void Select_Click(object sender, RoutedEventArgs e)
         {
-            int contactId = ((UserAutomationContactDisplay)ContactSelections.SelectedItem).ContactId;
-            // The id is read before the dialog opens, while the row is still selected.
+            int contactId = ((UserAutomationContactDisplay)((FrameworkElement)sender).DataContext).ContactId;
             isVisible = false;
 
             ToolsContactEditDialog dlg = new ToolsContactEditDialog(this, contactId);

@@ -105,7 +105,7 @@ namespace BeldaTec
             // Clear any previous message
             ShowMessage("", true);
 
-            int appId = ((Data.UserAutomationAppModel)ApplicationSelections.SelectedItem).AutomationAppId;
+            int appId = ((Data.UserAutomationAppModel)((FrameworkElement)sender).DataContext).AutomationAppId;
             isVisible = false;
 
             ToolsApplicationEditDialog dlg = new ToolsApplicationEditDialog(this, appId);
