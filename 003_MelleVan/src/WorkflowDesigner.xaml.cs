@@ -190,6 +190,8 @@ namespace MelleVan
         {
         if (!FirstWorkflow())
           {
+          isClosing = true;
+          ReturnToParent();
           Close();
           return;
           }
@@ -198,6 +200,8 @@ namespace MelleVan
         {
         if (!ReadWorkflow())
           {
+          isClosing = true;
+          ReturnToParent();
           Close();
           return;
           }
@@ -243,13 +247,17 @@ namespace MelleVan
       }
 
     /// <summary>
-    /// A title-bar close goes through CancelMaint, unless Finish or Cancel has already set
-    /// isClosing.
+    /// A title-bar close sets the cancelled message and shows the parent, unless Finish, Cancel
+    /// or a failed load has already set isClosing.
     /// </summary>
     private void Window_Closing(object sender, CancelEventArgs e)
       {
       if (!isClosing)
-        CancelMaint();
+        {
+        MMLibM.Variables.homeReturningMessage = inWorkflowId < 0 ? "Workflow adding cancelled" : "Workflow editing cancelled";
+        isClosing = true;
+        ReturnToParent();
+        }
 
       if (statsWidget != null)
         statsWidget.Close();
