@@ -176,7 +176,11 @@ namespace MelleVan
             buttonNext.IsEnabled = false;
 
             if (SaveJob() == false)
+            {
+                buttonBack.IsEnabled = true;
+                buttonNext.IsEnabled = true;
                 return;
+            }
 
             BeldaTec.Variables.dialogAction = "Back";
             // Back and Next both close with true; the caller tells them apart through
@@ -202,7 +206,11 @@ namespace MelleVan
             buttonNext.IsEnabled = false;
 
             if (SaveJob() == false)
+            {
+                buttonBack.IsEnabled = true;
+                buttonNext.IsEnabled = true;
                 return;
+            }
 
             BeldaTec.Variables.dialogAction = "Next";
             DialogResult = true;

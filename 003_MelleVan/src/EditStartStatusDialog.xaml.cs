@@ -100,6 +100,8 @@ namespace MelleVan
             buttonNext.IsEnabled = false;
             if (SaveJob() == false)
             {
+                buttonBack.IsEnabled = true;
+                buttonNext.IsEnabled = true;
                 return;
             }
             // The caller reads dialogAction to decide which wizard step to open next.
@@ -123,6 +125,8 @@ namespace MelleVan
             buttonNext.IsEnabled = false;
             if (SaveJob() == false)
             {
+                buttonBack.IsEnabled = true;
+                buttonNext.IsEnabled = true;
                 return;
             }
             if (radioDisabledYes.IsChecked == true)
