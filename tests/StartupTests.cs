@@ -116,9 +116,9 @@ public class StartupTests
     public void EachProgramStartsOnAPageItsBuildHolds()
     {
         string root = Path.GetDirectoryName(SqlServerStandIn.StandInServer.FindScripts(AppContext.BaseDirectory));
-        foreach (string[] program in new[] { new[] { "001_ZalneTor/src/Inventory", "ZalneTor" }, new[] { "002_SelnoTec/src", "SelnoTec" },
-            new[] { "003_MelleVan/src/Inventory", "MelleVan" }, new[] { "004_MMAutoLauncher/src", "MMAutoLauncher" },
-            new[] { "005_RenteTor/src", "RenteTor" }, new[] { "006_EvdeNex/src", "EvdeNex" } })
+        foreach (string[] program in new[] { new[] { "ZalneTor/src/Inventory", "ZalneTor" }, new[] { "SelnoTec/src", "SelnoTec" },
+            new[] { "MelleVan/src/Inventory", "MelleVan" }, new[] { "MMAutoLauncher/src", "MMAutoLauncher" },
+            new[] { "RenteTor/src", "RenteTor" }, new[] { "EvdeNex/src", "EvdeNex" } })
         {
             string uri = Regex.Match(File.ReadAllText(Path.Combine(root, program[0], "App.xaml")), "StartupUri=\"([^\"]*)\"").Groups[1].Value;
             Assembly built = Assembly.LoadFile(Path.Combine(root, "bin", "Debug", program[1] + ".dll"));
