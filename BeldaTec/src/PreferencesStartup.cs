@@ -42,30 +42,30 @@ namespace BeldaTec
 
             // Parts are not range-checked on their own. TimeSpan normalizes them, so 0 h 90 min 0
             // s is 1 h 30 min, and a total beyond TimeSpan's range throws.
-            TimeSpan lpI = new TimeSpan(0, launcherPollingHours, launcherPollingMinutes, launcherPollingSeconds, 0);
-            TimeSpan lrI = new TimeSpan(0, launcherRefreshHours, launcherRefreshMinutes, launcherRefreshSeconds, 0);
+            TimeSpan launcherPolling = new TimeSpan(0, launcherPollingHours, launcherPollingMinutes, launcherPollingSeconds, 0);
+            TimeSpan launcherRefresh = new TimeSpan(0, launcherRefreshHours, launcherRefreshMinutes, launcherRefreshSeconds, 0);
 
-            TimeSpan spI = new TimeSpan(0, servicePollingHours, servicePollingMinutes, servicePollingSeconds, 0);
-            TimeSpan srI = new TimeSpan(0, serviceRefreshHours, serviceRefreshMinutes, serviceRefreshSeconds, 0);
+            TimeSpan servicePolling = new TimeSpan(0, servicePollingHours, servicePollingMinutes, servicePollingSeconds, 0);
+            TimeSpan serviceRefresh = new TimeSpan(0, serviceRefreshHours, serviceRefreshMinutes, serviceRefreshSeconds, 0);
 
             // A total below the minimum is replaced by the default, not raised to the minimum, and
             // this includes zero or negative totals. Example: 0 h 0 min 5 s is under 10 s and
             // becomes the 10 s default, and a refresh of 5 min is under 10 min and becomes 1 h.
-            if (lpI < Preferences.minPolling)
-                lpI = Preferences.defaultPolling;
-            if (lrI < Preferences.minRefresh)
-                lrI = Preferences.defaultRefresh;
+            if (launcherPolling < Preferences.minPolling)
+                launcherPolling = Preferences.defaultPolling;
+            if (launcherRefresh < Preferences.minRefresh)
+                launcherRefresh = Preferences.defaultRefresh;
 
-            if (spI < Preferences.minPolling)
-                spI = Preferences.defaultPolling;
-            if (srI < Preferences.minRefresh)
-                srI = Preferences.defaultRefresh;
+            if (servicePolling < Preferences.minPolling)
+                servicePolling = Preferences.defaultPolling;
+            if (serviceRefresh < Preferences.minRefresh)
+                serviceRefresh = Preferences.defaultRefresh;
 
-            Preferences.launcherPollingInterval = lpI;
-            Preferences.launcherRefreshInterval = lrI;
+            Preferences.launcherPollingInterval = launcherPolling;
+            Preferences.launcherRefreshInterval = launcherRefresh;
 
-            Preferences.servicePollingInterval = spI;
-            Preferences.serviceRefreshInterval = srI;
+            Preferences.servicePollingInterval = servicePolling;
+            Preferences.serviceRefreshInterval = serviceRefresh;
 
 
             // Values are trimmed on import, so a delimiter made only of spaces or tabs arrives

@@ -110,7 +110,7 @@ namespace BeldaTec
       summaryList.Clear();
 
       string srchFor = textSearch.Text.ToLower();
-      int tickNow = 0;
+      int count = 0;
       SysPendingReadWrite worker = new SysPendingReadWrite();
       bool ok = worker.Summary(ref summaryList);
       for (int a = 0; a < summaryList.Count; a++)
@@ -122,10 +122,10 @@ namespace BeldaTec
           if (checkMe == withoutStr) continue;
         }
         dataGridReport.Items.Add(summaryList[a]);
-        tickNow++;
+        count++;
       }
       if (!ok) ShowMessage("An error was encountered; please see the error log", true);
-      else ShowMessage("Showing " + tickNow.ToString("##,,##0") + " jobs", true);
+      else ShowMessage("Showing " + count.ToString("##,,##0") + " jobs", true);
       Mouse.OverrideCursor = null;
     }
     #endregion

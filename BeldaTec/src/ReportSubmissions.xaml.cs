@@ -158,7 +158,7 @@ namespace BeldaTec
       if (!worker.Read(0, backDays, fromDate, toDate, ref submissionsList, -1, -1)) 
         ShowMessage("An error was encountered; please see the error log", true);
       // put the data on screen
-      DisplaysubmissionsList();
+      DisplaySubmissionsList();
       Mouse.OverrideCursor = null;
     }
 
@@ -166,24 +166,24 @@ namespace BeldaTec
     {
       if (!started) return;
       ShowMessage("", true);
-      DisplaysubmissionsList();
+      DisplaySubmissionsList();
     }
 
     private void ButtonSubmissionDetails_Click(object sender, RoutedEventArgs e)
     {
       ShowMessage("", true);
-      int goWithThisAJLId =
+      int automationJobLogId =
         ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).AutomationJobLogId;
       string workflowName = ((SysAutomationJobReportModel)((FrameworkElement)sender).DataContext).WorkflowName;
       this.Hide();
       isVisible = false;
-      formSteps = new ReportSubmissionSteps(this, goWithThisAJLId, workflowName, true);
+      formSteps = new ReportSubmissionSteps(this, automationJobLogId, workflowName, true);
       MMLibM.Display.CloneWindowCoordinates(this, formSteps);
       formSteps.Show();
     }
     #endregion
     #region utility
-    private void DisplaysubmissionsList()
+    private void DisplaySubmissionsList()
     {
       int count = 0;
       dataGridReport.Items.Clear();

@@ -92,11 +92,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -197,11 +197,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -251,11 +251,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -294,11 +294,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }

@@ -134,7 +134,7 @@ namespace BeldaTec
         private void ButtonSendText_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             string ermsg = "";
-            string outmsg = "";
+            string massagedPhone = "";
             ShowMessage("", true);
             textMobile.Text = textMobile.Text.Trim();
 
@@ -150,16 +150,16 @@ namespace BeldaTec
             {
                 ShowMessage("Mobile carrier must be selected");
             }
-            else if (!Validations.PhoneNumber(textMobile.Text, out outmsg, out ermsg))
+            else if (!Validations.PhoneNumber(textMobile.Text, out massagedPhone, out ermsg))
             {
                 ShowMessage(ermsg);
             }
             else
             {
-                textMobile.Text = outmsg;
+                textMobile.Text = massagedPhone;
                 // Sends to the carrier's email-to-text gateway: the processed number, "@", then
                 // the carrier's text domain.
-                String recipient = Stringing.MassagePhoneNumber(outmsg) + "@" + mobileDomain[comboboxMobileCarrier.SelectedIndex];
+                String recipient = Stringing.MassagePhoneNumber(massagedPhone) + "@" + mobileDomain[comboboxMobileCarrier.SelectedIndex];
                 SendEmail sendEmail = new SendEmail();
                 if (!sendEmail.SendMail(recipient, "", "Testing " + textFullName.Text.Trim() + "\u0027s phone number", out ermsg, false))
                 {
@@ -223,13 +223,13 @@ namespace BeldaTec
             }
             else
             {
-                string outmsg = "";
-                if (!Validations.PhoneNumber(textMobile.Text, out outmsg, out ermsg))
+                string massagedPhone = "";
+                if (!Validations.PhoneNumber(textMobile.Text, out massagedPhone, out ermsg))
                 {
                     ShowMessage(ermsg);
                     return false;
                 }
-                else textMobile.Text = outmsg;
+                else textMobile.Text = massagedPhone;
 
                 if (comboboxMobileCarrier.SelectedIndex < 0)
                 {

@@ -356,15 +356,15 @@ namespace BeldaTec {
             passwordBox.Visibility = System.Windows.Visibility.Visible;
             textPassword.Visibility = System.Windows.Visibility.Hidden;
             passwordBox.Password = textPassword.Text;
-            int length = textPassword.Text.Length;
-            int start = 0;
+            int caretIndex = textPassword.Text.Length;
+            int selectionLength = 0;
             // PasswordBox has no public caret property, so its non-public Select(start, length) is
             // called through reflection. The array passes the text length as start and 0 as
             // length, which puts the caret after the last character with nothing selected. For
             // example, an 8-character password becomes Select(8, 0).
             passwordBox.GetType().GetMethod("Select",
                BindingFlags.Instance | BindingFlags.NonPublic)
-               .Invoke(passwordBox, new object[] { length, start });
+               .Invoke(passwordBox, new object[] { caretIndex, selectionLength });
             passwordBox.Focus();
         }
         private void ButtonPasswordShow_Click(object sender, System.Windows.RoutedEventArgs e) {
@@ -755,13 +755,13 @@ namespace BeldaTec {
             textSenderEmail.Text = textSenderEmail.Text.Trim();
             textPassword.Text = textPassword.Text.Trim();
             // Here we go
-            if(textSmtpPort.Text != "") if(!int.TryParse(textSmtpPort.Text, out int dummyInt) || dummyInt < 0) {
+            if(textSmtpPort.Text != "") if(!int.TryParse(textSmtpPort.Text, out int port) || port < 0) {
                     ShowMessage("Invalid SMTP port number", true);
                     return false;
                 }
             // The timeout follows the same rule: it may be empty, and otherwise it must be a
             // non-negative int.
-            if(textSmtpTimeout.Text != "") if(!int.TryParse(textSmtpTimeout.Text, out int dummyDec) || dummyDec < 0) {
+            if(textSmtpTimeout.Text != "") if(!int.TryParse(textSmtpTimeout.Text, out int timeout) || timeout < 0) {
                     ShowMessage("Invalid SMTP email timeout", true);
                     return false;
                 }
@@ -892,8 +892,8 @@ namespace BeldaTec {
                     preferencesList.Add(transfer);
                 }
             }
-            UserPreferencesReadWrite certificateWriter = new UserPreferencesReadWrite();
-            if(!certificateWriter.Write(preferencesList, out string errorMsg)) {
+            UserPreferencesReadWrite preferencesWriter = new UserPreferencesReadWrite();
+            if(!preferencesWriter.Write(preferencesList, out string errorMsg)) {
                 ShowMessage(errorMsg, true);
                 buttonSave.IsEnabled = false;
                 return false;

@@ -52,11 +52,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -119,11 +119,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -180,11 +180,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -240,11 +240,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     return false;
                 }
             }
@@ -291,11 +291,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     message = "Contact addition failed";
                     return false;
                 }
@@ -328,11 +328,11 @@ namespace BeldaTec
                 }
                 catch (Exception ex)
                 {
-                    MMLibD.LogMessageModel xmod = new MMLibD.LogMessageModel();
-                    xmod.Location = myClass;
-                    xmod.Message = ex.Message;
-                    xmod.SilentInd = false;
-                    MMLibM.LogMessage.Log(xmod);
+                    MMLibD.LogMessageModel logMessageModel = new MMLibD.LogMessageModel();
+                    logMessageModel.Location = myClass;
+                    logMessageModel.Message = ex.Message;
+                    logMessageModel.SilentInd = false;
+                    MMLibM.LogMessage.Log(logMessageModel);
                     message = "The contact update failed";
                     return false;
                 }

@@ -189,8 +189,8 @@ namespace BeldaTec
                 // leaves wipDataModel holding the stored ids that Update later matches on.
                 int connectId;
                 wipDataModel.ConnectList[index].ConnectId = connectId = -1;
-                UserAutomationConnectReadWrite restoreReadWriteX = new UserAutomationConnectReadWrite();
-                if (!restoreReadWriteX.Insert(
+                UserAutomationConnectReadWrite connectReadWrite = new UserAutomationConnectReadWrite();
+                if (!connectReadWrite.Insert(
                         wipDataModel.ConnectList[index],
                         ref connectId,
                         out message))

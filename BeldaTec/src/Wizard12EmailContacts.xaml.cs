@@ -124,9 +124,9 @@ namespace BeldaTec
 
         private void ReadContacts()
         {
-            List<UserAutomationContactDisplay> linkList = new List<UserAutomationContactDisplay>();
+            List<UserAutomationContactDisplay> contactList = new List<UserAutomationContactDisplay>();
             UserAutomationContactReadWrite readHandler = new UserAutomationContactReadWrite();
-            if (!readHandler.Read("", ref linkList, false))
+            if (!readHandler.Read("", ref contactList, false))
             {
                 ShowMessage("Could not list the contacts", true);
             }
@@ -135,7 +135,7 @@ namespace BeldaTec
                 // Rows are replaced only on a successful read. A failure keeps the old rows and
                 // shows the message.
                 ContactSelections.Items.Clear();
-                foreach (UserAutomationContactDisplay model in linkList)
+                foreach (UserAutomationContactDisplay model in contactList)
                     ContactSelections.Items.Add(model);
             }
         }

@@ -136,9 +136,9 @@ namespace BeldaTec
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             Forms.Application.DoEvents();
 
-            List<Data.UserAutomationAppModel> linkList = new List<Data.UserAutomationAppModel>();
+            List<Data.UserAutomationAppModel> appList = new List<Data.UserAutomationAppModel>();
             Data.UserAutomationApp readHandler = new Data.UserAutomationApp();
-            if (!readHandler.Read(-1, ref linkList, ""))
+            if (!readHandler.Read(-1, ref appList, ""))
             {
                 ShowMessage("Could not list the contacts", true);
             }
@@ -147,7 +147,7 @@ namespace BeldaTec
                 // The grid is cleared only after a successful read, so a failed read leaves the
                 // previous rows in place.
                 ApplicationSelections.Items.Clear();
-                foreach (Data.UserAutomationAppModel model in linkList)
+                foreach (Data.UserAutomationAppModel model in appList)
                     ApplicationSelections.Items.Add(model);
             }
             System.Windows.Input.Mouse.OverrideCursor = null;
