@@ -172,8 +172,8 @@ namespace MelleVan
 
         private void ButtonInstructions_Click(object sender, RoutedEventArgs e)
         {
-            Instructions showDialog = new Instructions(this, "rentetor-edit-fail-notify");
-            showDialog.Show();
+            Instructions instructions = new Instructions(this, "rentetor-edit-fail-notify");
+            instructions.Show();
         }
 
         private void GridSelection_DoubleClick(object sender, MouseButtonEventArgs e)

@@ -149,17 +149,17 @@ namespace MelleVan
 
             bool status;
             string message;
-            var workflow = new UserAutomationWorkflowReadWrite();
+            var workflowReadWrite = new UserAutomationWorkflowReadWrite();
 
             if (inWorkflowId < 0)
             {
                 // Insert sets inWorkflowId through the ref parameter; the new id is copied into
                 // the model once the insert succeeds.
-                status = workflow.Insert(newWorkflow, ref inWorkflowId, out message, 0);
+                status = workflowReadWrite.Insert(newWorkflow, ref inWorkflowId, out message, 0);
             }
             else
             {
-                status = workflow.Update(newWorkflow, out message);
+                status = workflowReadWrite.Update(newWorkflow, out message);
             }
 
             ShowMessage(message, true);

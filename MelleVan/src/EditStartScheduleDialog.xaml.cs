@@ -915,7 +915,7 @@ namespace MelleVan
             }
 
             // Validate the time
-            DateTime reportDateValue = (DateTime)datePickerRunDate.SelectedDate;
+            DateTime runDate = (DateTime)datePickerRunDate.SelectedDate;
             // Each part must parse as an integer in range, so "-1" and "24" fail while "+5" parses
             // as 5.
             if (int.TryParse(textRunTimeHH.Text, out int hour) == false || hour < 0 || hour > 23)
@@ -948,7 +948,7 @@ namespace MelleVan
             newWorkflow.TimeOffset = timeZones[comboBoxTimeZone.SelectedIndex].GetUtcOffset(DateTime.UtcNow);
 
             // Save incoming time values
-            newWorkflow.RunDateTime = new DateTime(reportDateValue.Year, reportDateValue.Month, reportDateValue.Day, hour, minute, seconds);
+            newWorkflow.RunDateTime = new DateTime(runDate.Year, runDate.Month, runDate.Day, hour, minute, seconds);
 
             // Convert to UTC
             newWorkflow.RunDateTime -= newWorkflow.TimeOffset;
@@ -1089,7 +1089,7 @@ namespace MelleVan
             }
 
             // Validate the time
-            DateTime reportDateValue = (DateTime)datePickerEndDate.SelectedDate;
+            DateTime endDate = (DateTime)datePickerEndDate.SelectedDate;
             if (int.TryParse(textEndTimeHH.Text, out int hour) == false || hour < 0 || hour > 23)
             {
                 message = "Invalid end hour, must be between 0 and 23";
@@ -1107,7 +1107,7 @@ namespace MelleVan
             }
 
             // Save date
-            newWorkflow.EndDateTime = new DateTime(reportDateValue.Year, reportDateValue.Month, reportDateValue.Day, hour, minute, seconds);
+            newWorkflow.EndDateTime = new DateTime(endDate.Year, endDate.Month, endDate.Day, hour, minute, seconds);
 
             // Convert to UTC
             newWorkflow.EndDateTime -= newWorkflow.TimeOffset;

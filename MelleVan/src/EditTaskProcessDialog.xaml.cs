@@ -458,8 +458,8 @@ namespace MelleVan
                 return;
             }
 
-            int selectedAppIx = dialog.selectedApplicationIx;
-            comboBoxApplication.SelectedIndex = applicationList.FindIndex(a => a.AutomationAppId == selectedAppIx);
+            int selectedAppId = dialog.selectedApplicationIx;
+            comboBoxApplication.SelectedIndex = applicationList.FindIndex(a => a.AutomationAppId == selectedAppId);
         }
 
         /// <summary>
@@ -774,13 +774,13 @@ namespace MelleVan
             // save change or new record
             bool retBool;
             string retMessage;
-            // defRec is passed by ref to Insert to receive the new key; for Update it keeps the
+            // taskId is passed by ref to Insert to receive the new key; for Update it keeps the
             // existing TaskId, so the assignment after success works for both paths.
-            int defRec = newTask.TaskId;
+            int taskId = newTask.TaskId;
             UserAutomationTaskReadWrite writeTask = new UserAutomationTaskReadWrite();
             if (newTask.TaskId < 0)
             {
-                retBool = writeTask.Insert(newTask, ref defRec, out retMessage);
+                retBool = writeTask.Insert(newTask, ref taskId, out retMessage);
             }
             else
             {
@@ -795,7 +795,7 @@ namespace MelleVan
                 BeldaTec.Variables.dialogMessage = retMessage;
 
                 // update copies
-                newTask.TaskId = defRec;
+                newTask.TaskId = taskId;
 
                 // The saved copy also gets its own ReportFiles list, so a later Compare sees the
                 // saved state and is not affected by further edits to newTask.

@@ -96,14 +96,14 @@ namespace MelleVan
 			string message = "";
 			// Insert replaces this through ref with the new id; on update it keeps the current id.
 			int taskId = newTask.TaskId;
-			UserAutomationTaskReadWrite reader = new UserAutomationTaskReadWrite();
+			UserAutomationTaskReadWrite taskReadWrite = new UserAutomationTaskReadWrite();
 			if(newTask.TaskId < 0)
 				{
-				ok = reader.Insert(newTask, ref taskId, out message);
+				ok = taskReadWrite.Insert(newTask, ref taskId, out message);
 				}
 			else
 				{
-				ok = reader.Update(newTask, out message);
+				ok = taskReadWrite.Update(newTask, out message);
 				}
 			ShowMessage(message);
 			if(ok == true)

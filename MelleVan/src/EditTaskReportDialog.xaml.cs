@@ -624,7 +624,7 @@ namespace MelleVan
 
         private bool SaveContacts()
         {
-            string query = "";
+            string message = "";
 
             // newContacts is built as clones of oldContacts in the same order. Rows are paired by
             // index below, so the count and each ContactId are checked before any pairing.
@@ -691,13 +691,13 @@ namespace MelleVan
 
             UserAutomationNotifyReadWrite notifyReadWrite = new UserAutomationNotifyReadWrite();
             // The out parameter holds the result text, which is shown on both failure and success.
-            if (!notifyReadWrite.Insert(ref worklist, out query))
+            if (!notifyReadWrite.Insert(ref worklist, out message))
             {
-                ShowMessage(query, true);
+                ShowMessage(message, true);
                 return false;
             }
 
-            ShowMessage(query, true);
+            ShowMessage(message, true);
             return true;
         }
 

@@ -146,7 +146,7 @@ namespace MelleVan
         return false;
       }
       
-      bool isUpdate;
+      bool saved;
       string messageReturned;
 
       int newTaskId = newTask.TaskId;
@@ -154,15 +154,15 @@ namespace MelleVan
       // A negative id marks a task not yet stored.
       if ( newTask.TaskId < 0 )
       {
-        isUpdate = taskRW.Insert( newTask, ref newTaskId, out messageReturned );
+        saved = taskRW.Insert( newTask, ref newTaskId, out messageReturned );
       }
       else
       {
-        isUpdate = taskRW.Update( newTask, out messageReturned );
+        saved = taskRW.Update( newTask, out messageReturned );
       }
       
       ShowMessage( messageReturned, true );
-      if ( isUpdate )
+      if ( saved )
       {
         BeldaTec.Variables.dialogMessage = messageReturned;
 
@@ -173,7 +173,7 @@ namespace MelleVan
                 Variables.dialogTask.ReportFiles = new List<string>( newTask.ReportFiles );
       }
 
-      return isUpdate;
+      return saved;
     }
 
     /// <summary>

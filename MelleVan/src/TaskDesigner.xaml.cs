@@ -67,8 +67,8 @@ namespace MelleVan
 /* window events */
         private void Window_Rendered(object sender, EventArgs e)
         {
-            widthStart = buttonEnd.Width;
-            heightStart = buttonEnd.Height;
+            widthStart = buttonStart.Width;
+            heightStart = buttonStart.Height;
 
             // The placement code halves these sizes to centre each control, so they must be read
             // before FirstWorkflow or FirstWorkflowContinue run.

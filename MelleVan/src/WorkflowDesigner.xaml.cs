@@ -1508,14 +1508,14 @@ namespace MelleVan
       connectModel.pointCollection = pointCollection;
 
       string messageLit = "";
-      int cx = -1;
-      if (!new UserAutomationConnectReadWrite().Insert(connectModel, ref cx, out messageLit))
+      int connectId = -1;
+      if (!new UserAutomationConnectReadWrite().Insert(connectModel, ref connectId, out messageLit))
         {
         MMLibM.Variables.homeReturningMessage = messageLit;
         ShowMessage(messageLit, true);
         return;
         }
-      connectModel.ConnectId = cx;
+      connectModel.ConnectId = connectId;
       connectList.Add(connectModel);
 
       canvasDesigner.Children.Add(connectModel.polygon);
@@ -1528,31 +1528,31 @@ namespace MelleVan
     /// </summary>
     private void MoveConnector()
       {
-      int tx;
+      int cx;
       int taskId = taskList[dragControl].TaskId;
-      for (tx = 0; tx < connectList.Count; tx++)
+      for (cx = 0; cx < connectList.Count; cx++)
         {
-        if (connectList[tx].polygon == null)
+        if (connectList[cx].polygon == null)
           continue;
 
-        if (connectList[tx].TaskId != taskId && connectList[tx].NextTaskId != taskId)
+        if (connectList[cx].TaskId != taskId && connectList[cx].NextTaskId != taskId)
           continue;
 
         int fromControl = -1;
         int toControl = -1;
         for (int ix = 0; ix < taskList.Count; ix++)
           {
-          if (taskList[ix].TaskId == connectList[tx].TaskId)
+          if (taskList[ix].TaskId == connectList[cx].TaskId)
             fromControl = ix;
-          if (taskList[ix].TaskId == connectList[tx].NextTaskId)
+          if (taskList[ix].TaskId == connectList[cx].NextTaskId)
             toControl = ix;
           }
 
         PointCollection pointCollection = new PointCollection();
         if (!GetPointCollection(fromControl, toControl, ref pointCollection))
           return;
-        connectList[tx].polygon.Points = pointCollection;
-        connectList[tx].pointCollection = pointCollection;
+        connectList[cx].polygon.Points = pointCollection;
+        connectList[cx].pointCollection = pointCollection;
         }
       DrawCanvas();
       return;
@@ -1576,12 +1576,12 @@ namespace MelleVan
       Point dragArrow = new Point(0.00, 0.00);
       dragArrow.X = taskList[fromControl].ButtonControl.Margin.Right + 9.00;
       dragArrow.Y = (taskList[fromControl].ButtonControl.Margin.Top + taskList[fromControl].ButtonControl.Margin.Bottom)/2.00;
-      double bx = (taskList[fromControl].ButtonControl.Margin.Left + taskList[fromControl].ButtonControl.Margin.Right)/2.00;
+      double fromCenterX = (taskList[fromControl].ButtonControl.Margin.Left + taskList[fromControl].ButtonControl.Margin.Right)/2.00;
 
       Point dropArrow = new Point(0.00, 0.00);
       dropArrow.X = taskList[toControl].ButtonControl.Margin.Left - 3.00;
       dropArrow.Y = (taskList[toControl].ButtonControl.Margin.Top + taskList[toControl].ButtonControl.Margin.Bottom)/2.00;
-      double ex = (taskList[toControl].ButtonControl.Margin.Left + taskList[toControl].ButtonControl.Margin.Right)/2.00;
+      double toCenterX = (taskList[toControl].ButtonControl.Margin.Left + taskList[toControl].ButtonControl.Margin.Right)/2.00;
 
       // Report steps pull both ends of the path 10 inward.
       if (taskList[fromControl].Style == "WorkflowReport")
@@ -1593,11 +1593,11 @@ namespace MelleVan
       // target 60 left of its centre. With centres at 140 and 340 in the example, these are X 200
       // and X 280.
       Point fromControlInner = new Point(0.00, 0.00);
-      fromControlInner.X = bx + swimlaneGap*0.75;
+      fromControlInner.X = fromCenterX + swimlaneGap*0.75;
       fromControlInner.Y = dragArrow.Y;
 
       Point toControlInner = new Point(0.00, 0.00);
-      toControlInner.X = ex - swimlaneGap*0.75;
+      toControlInner.X = toCenterX - swimlaneGap*0.75;
       toControlInner.Y = dropArrow.Y;
 
       Point rightTurnPoint = new Point(0.00, 0.00);
@@ -2092,14 +2092,14 @@ namespace MelleVan
       string message = "";
       UserAutomationTaskReadWrite taskFunc = new UserAutomationTaskReadWrite();
       UserAutomationConnectReadWrite connectFunc = new UserAutomationConnectReadWrite();
-      // These locals hide the canvasLeft and canvasTop fields and hold canvas positions. Example:
+      // valueLeft and valueTop hold where the values go, in canvas positions. Example:
       // a decision at Left 270, Top 115 has centre (310, 135), so values sit at Left 390 (310 +
       // 120 - 40) starting from Top 115.
-      double canvasLeft = taskList[decisionIx].ControlLeft + widthDecision/2.00;
-      double canvasTop = taskList[decisionIx].ControlTop + heightDecision/2.00;
-      canvasLeft = canvasLeft + timelineGap;
-      canvasLeft = canvasLeft - widthValue/2.00;
-      canvasTop = canvasTop - heightValue/2.00;
+      double valueLeft = taskList[decisionIx].ControlLeft + widthDecision/2.00;
+      double valueTop = taskList[decisionIx].ControlTop + heightDecision/2.00;
+      valueLeft = valueLeft + timelineGap;
+      valueLeft = valueLeft - widthValue/2.00;
+      valueTop = valueTop - heightValue/2.00;
 
       for (int ix = 1; ix < valueList.Count; ix++)
         {
@@ -2107,21 +2107,21 @@ namespace MelleVan
           completed = ValueDelete(taskFunc, connectFunc, valueList[ix].ValueTaskId, out message);
         else if (valueList[ix].Add)
           {
-          valueList[ix].ControlLeft = canvasLeft;
-          valueList[ix].ControlTop = canvasTop;
+          valueList[ix].ControlLeft = valueLeft;
+          valueList[ix].ControlTop = valueTop;
           completed = ValueInsert(taskFunc, connectFunc, ix, decisionIx, out message);
           }
         else if (valueList[ix].Change)
           {
-          valueList[ix].ControlTop = canvasTop;
+          valueList[ix].ControlTop = valueTop;
           completed = ValueUpdate(taskFunc, ix, decisionIx, out message);
           }
         else if (valueList[ix].Used)
           {
           // An unchanged value is rewritten only when its row has moved.
-          if (valueList[ix].ControlTop != canvasTop)
+          if (valueList[ix].ControlTop != valueTop)
             {
-            valueList[ix].ControlTop = canvasTop;
+            valueList[ix].ControlTop = valueTop;
             completed = ValueUpdate(taskFunc, ix, decisionIx, out message);
             }
           else
@@ -2134,27 +2134,27 @@ namespace MelleVan
           return false;
         // Only values still in use take a row, so removed values leave no gap.
         if (valueList[ix].Used && !valueList[ix].Remove)
-          canvasTop += swimlaneGap;
+          valueTop += swimlaneGap;
         }
 
       if (valueList[0].Remove)
         completed = ValueDelete(taskFunc, connectFunc, valueList[0].ValueTaskId, out message);
       else if (valueList[0].Add)
         {
-        valueList[0].ControlLeft = canvasLeft;
-        valueList[0].ControlTop = canvasTop;
+        valueList[0].ControlLeft = valueLeft;
+        valueList[0].ControlTop = valueTop;
         completed = ValueInsert(taskFunc, connectFunc, 0, decisionIx, out message);
         }
       else if (valueList[0].Change)
         {
-        valueList[0].ControlTop = canvasTop;
+        valueList[0].ControlTop = valueTop;
         completed = ValueUpdate(taskFunc, 0, decisionIx, out message);
         }
       else if (valueList[0].Used)
         {
-        if (valueList[0].ControlTop != canvasTop)
+        if (valueList[0].ControlTop != valueTop)
           {
-          valueList[0].ControlTop = canvasTop;
+          valueList[0].ControlTop = valueTop;
           completed = ValueUpdate(taskFunc, 0, decisionIx, out message);
           }
         else
@@ -2449,15 +2449,15 @@ namespace MelleVan
     /// dialog set dialogUpdated. Taking the id from the model lets a new job pick up the id its
     /// first save gave it.
     /// </summary>
-    private bool CallStartEditor(Window form1)
+    private bool CallStartEditor(Window dialog)
       {
       BeldaTec.Variables.dialogAction = "";
       BeldaTec.Variables.dialogMessage = "";
       Variables.dialogUpdated = false;
 
       Variables.dialogWorkflow = (UserAutomationWorkflowModel)workflowModel.Clone();
-      Display.CenterDialogCoordinates(this, form1);
-      bool? result = form1.ShowDialog();
+      Display.CenterDialogCoordinates(this, dialog);
+      bool? result = dialog.ShowDialog();
       // For a new job the message is also kept for the parent window.
       if (result == false && inWorkflowId < 0)
         {
@@ -2615,12 +2615,12 @@ namespace MelleVan
       Variables.dialogTask = (UserAutomationTaskModel)task.Clone();
       Variables.dialogTask.ReportFiles = new List<string>(task.ReportFiles);
       // The dialog gets the Start task id, or -1 when slot 0 is not Start.
-      int taskId = -1;
+      int startTaskId = -1;
       if (taskList[0].TaskType == "Start")
-        taskId = taskList[0].TaskId;
+        startTaskId = taskList[0].TaskId;
       else
         LogMessage.Log(new LogMessageModel {Location = myClass, Message = "Start is not the first entry", SilentInd = true});
-      Window dialog = new EditTaskNotifyDialog(this, task, workflowShowName, taskId);
+      Window dialog = new EditTaskNotifyDialog(this, task, workflowShowName, startTaskId);
       Display.CenterDialogCoordinates(this, dialog);
       bool? result = dialog.ShowDialog();
       WholeEnable();
@@ -2662,12 +2662,12 @@ namespace MelleVan
 
       Variables.dialogTask = (UserAutomationTaskModel)task.Clone();
       Variables.dialogTask.ReportFiles = new List<string>(task.ReportFiles);
-      int taskId = -1;
+      int startTaskId = -1;
       if (taskList[0].TaskType == "Start")
-        taskId = taskList[0].TaskId;
+        startTaskId = taskList[0].TaskId;
       else
         LogMessage.Log(new LogMessageModel {Location = myClass, Message = "Start is not the first entry", SilentInd = true});
-      Window dialog = new EditTaskReportDialog(this, task, workflowShowName, taskId);
+      Window dialog = new EditTaskReportDialog(this, task, workflowShowName, startTaskId);
       Display.CenterDialogCoordinates(this, dialog);
       bool? result = dialog.ShowDialog();
       WholeEnable();

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Microsoft.Win32;
 
-using Tran = System.Globalization.CultureInfo;
 
 namespace MelleVan
 {

@@ -189,12 +189,12 @@ namespace MelleVan
 					break;
 				}
 			}
-			TimeSpan localOffsetC = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
+			TimeSpan localOffset = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
 			if (comboBoxTimeZone.SelectedIndex < 0)
 			{
 				for (int idx = 0; idx < timeZones.Count; idx++)
 				{
-					if (timeZones[idx].GetUtcOffset(DateTime.UtcNow) == localOffsetC)
+					if (timeZones[idx].GetUtcOffset(DateTime.UtcNow) == localOffset)
 					{
 						comboBoxTimeZone.SelectedIndex = idx;
 						break;
@@ -289,8 +289,8 @@ namespace MelleVan
 			workflowModel.CompletedInd = false;
 			workflowModel.SuspendedInd = false;
 			List<DateTime> targetTimestamps = new List<DateTime>();
-			ScheduleForecaster futureParade = new ScheduleForecaster();
-			futureParade.Forecast(workflowModel, DateTime.UtcNow, selectedRunDateTime, selectedRunDateTime, ref targetTimestamps, 0, 0);
+			ScheduleForecaster forecaster = new ScheduleForecaster();
+			forecaster.Forecast(workflowModel, DateTime.UtcNow, selectedRunDateTime, selectedRunDateTime, ref targetTimestamps, 0, 0);
 
 			string errorMsg;
 			if (!new SysPendingReadWrite().Insert(workflowModel.WorkflowId, targetTimestamps, out errorMsg))

@@ -80,8 +80,8 @@ namespace MelleVan
             // get workflow id of the workflow selected and fill the model
             SelectedWorkflowId = ((ReportFields)((FrameworkElement)sender).DataContext).WorkflowId;
             List<BeldaTec.UserAutomationWorkflowModel> models = new List<BeldaTec.UserAutomationWorkflowModel>();
-            BeldaTec.UserAutomationWorkflowReadWrite ts = new BeldaTec.UserAutomationWorkflowReadWrite();
-            bool worked = ts.Read(SelectedWorkflowId, false, false, false, ref models);
+            BeldaTec.UserAutomationWorkflowReadWrite workflowReadWrite = new BeldaTec.UserAutomationWorkflowReadWrite();
+            bool worked = workflowReadWrite.Read(SelectedWorkflowId, false, false, false, ref models);
             if (!worked)
             {
                 MMLibM.Variables.homeReturningMessage = "An error was encountered; please see the error log";

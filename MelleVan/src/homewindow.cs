@@ -77,21 +77,21 @@ namespace MelleVan
             this.Title = BeldaTec.Constants.pageTitle = "RenteTor: Jobs Designer";
 
             //  startup routine to validate the application settings db and connection strings
-            StartupAppReturn fr = new StartupApplicationMainDriver().LetsGo(
+            StartupAppReturn startupReturn = new StartupApplicationMainDriver().LetsGo(
                 this, "rentetor", "MelleVan", 1, 1, false, MMLibM.Constants.logFileCountLimit, 0);
 
             // On a failed startup the window closes and the rest of setup is skipped. None of the
             // queries below can run without a validated settings database and connection string.
-            if (fr.ReturnStatus == false)
+            if (startupReturn.ReturnStatus == false)
             {
                 string description;
 
                 // An empty failure location is replaced with a fixed marker so the message never
                 // ends in a blank.
-                if (fr.FailedLocation == "")
+                if (startupReturn.FailedLocation == "")
                     description = "(####)";
                 else
-                    description = fr.FailedLocation;
+                    description = startupReturn.FailedLocation;
 
                 MMLibM.MessageBox.Show(this, "Application startup failed! Contact your administrator.  " + description);
                 this.Close();
@@ -732,10 +732,10 @@ namespace MelleVan
                 return;
             }
 
-            UserAutomationExport sr01 = new UserAutomationExport();
-            UserAutomationImport sr02 = new UserAutomationImport();
+            UserAutomationExport exporter = new UserAutomationExport();
+            UserAutomationImport importer = new UserAutomationImport();
 
-            if (!sr01.Extract(sd.SelectedWorkflowId, out string filename, out UserAutomationImportExport ie, out string message))
+            if (!exporter.Extract(sd.SelectedWorkflowId, out string filename, out UserAutomationImportExport ie, out string message))
             {
                 ShowMessage(message, true);
 
@@ -744,7 +744,7 @@ namespace MelleVan
 
             // Same rule as import: a negative id stops here, and any other id opens the designer
             // even after a reported failure.
-            bool f = sr02.Insert(ie, "CLONE", out int newWorkflowId, out message);
+            bool f = importer.Insert(ie, "CLONE", out int newWorkflowId, out message);
 
             if (!f)
             {
@@ -1056,7 +1056,7 @@ namespace MelleVan
         {
             // Display limit for both grids. ListSchedule returns rows ordered by UpdateDate
             // descending, so this keeps the 10 most recently updated items.
-            int workflowCount = 10;
+            int maxGridRows = 10;
 
             List<IdNamePairModel> taskInfo = new List<IdNamePairModel>();
             List<IdNamePairModel> workflowInfo = new List<IdNamePairModel>();
@@ -1083,7 +1083,7 @@ namespace MelleVan
                 count++;
 
                 //  only show 10 or fewer
-                if (count >= workflowCount)
+                if (count >= maxGridRows)
                 {
                     break;
                 }
@@ -1104,7 +1104,7 @@ namespace MelleVan
                 count++;
 
                 //  only show 10 or fewer
-                if (count >= workflowCount)
+                if (count >= maxGridRows)
                 {
                     return;
                 }
@@ -1413,17 +1413,17 @@ namespace MelleVan
 
             for (int ix = 0; ix < this.pendingReport.Count; ix++)
             {
-                string localTime;
+                string shownTime;
 
                 // The UTC and local strings are both prebuilt on each row. The Time radio only
                 // chooses which one goes into the grid.
                 if (this.radioSubmissionUTC.IsChecked == true)
                 {
-                    localTime = this.pendingReport[ix].UTCDateTime;
+                    shownTime = this.pendingReport[ix].UTCDateTime;
                 }
                 else
                 {
-                    localTime = this.pendingReport[ix].LocalDateTime;
+                    shownTime = this.pendingReport[ix].LocalDateTime;
                 }
 
                 string submitVia;
@@ -1443,7 +1443,7 @@ namespace MelleVan
                 this.reportPending.Items.Add(new SysAutomationPendingModel()
                 {
                     TriggerByName = this.pendingReport[ix].TriggerByName,
-                    ShowDateTime = localTime,
+                    ShowDateTime = shownTime,
                     WorkflowName = this.pendingReport[ix].WorkflowName,
                     SubmitVia = submitVia
                 });
@@ -1477,22 +1477,22 @@ namespace MelleVan
                     continue;
                 }
 
-                string localTime;
+                string shownTime;
 
                 if (this.radioSubmissionUTC.IsChecked == true)
                 {
-                    localTime = this.submissionsList[ix].ShowUTCTime;
+                    shownTime = this.submissionsList[ix].ShowUTCTime;
                 }
                 else
                 {
-                    localTime = this.submissionsList[ix].ShowLocalTime;
+                    shownTime = this.submissionsList[ix].ShowLocalTime;
                 }
 
                 if (this.radioStatusAbnormal.IsChecked != true || this.submissionsList[ix].Status != "Ended")
                 {
                     this.reportSubmission.Items.Add(new SysAutomationJobReportModel()
                     {
-                        ShowStartTime = localTime,
+                        ShowStartTime = shownTime,
                         ShowLapsTime = this.submissionsList[ix].ShowLapsTime,
                         WorkflowName = this.submissionsList[ix].WorkflowName,
                         SubmittedVia = this.submissionsList[ix].SubmittedVia,
