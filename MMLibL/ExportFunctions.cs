@@ -10,7 +10,7 @@ namespace MMLibL;
 
 /// <summary>
 /// Builds a report workbook with ClosedXML, one row per call from the top of one sheet: Title and
-/// Subitle write a row of their own, Merge and HeadingFont act on the row last written. The last
+/// Subtitle write a row of their own, Merge and HeadingFont act on the row last written. The last
 /// argument of Start is silentInd for the failure log.
 /// </summary>
 public class ExportFunctions
@@ -45,8 +45,8 @@ public class ExportFunctions
     public bool Title(string title, int rowHeight, int fontSize)
     { return TextRow("Title", title, rowHeight, fontSize); }
 
-    public bool Subitle(string subtitle, int rowHeight, int fontSize)
-    { return TextRow("Subitle", subtitle, rowHeight, fontSize); }
+    public bool Subtitle(string subtitle, int rowHeight, int fontSize)
+    { return TextRow("Subtitle", subtitle, rowHeight, fontSize); }
 
     public bool Merge(int fromColumn, int toColumn)
     {

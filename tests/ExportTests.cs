@@ -62,7 +62,7 @@ public sealed class ExportTests : IDisposable
         ExportFunctions xlsx = new();
         Assert.True(xlsx.Start("Excel", out bool convertToCSV, true) && !convertToCSV);
         Assert.True(xlsx.Title("Submissions Report", 30, 14) && xlsx.Merge(1, 8));
-        Assert.True(xlsx.Subitle("As of " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"), 20, 10) && xlsx.Merge(1, 8));
+        Assert.True(xlsx.Subtitle("As of " + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"), 20, 10) && xlsx.Merge(1, 8));
         Assert.True(xlsx.DataRow(8, header) && xlsx.HeadingFont());
         foreach (SysAutomationJobReportModel s in submissionsList)
             Assert.True(xlsx.DataRow(8, new List<string> { s.ShowUTCTime, s.ShowLocalTime, s.ShowLapsTime, s.WorkflowName, s.SubmittedVia, s.Status, s.TriggeredBy, s.Message }));

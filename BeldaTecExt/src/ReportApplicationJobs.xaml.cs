@@ -132,8 +132,8 @@ namespace BeldaTecExt {
             // build the screen entries
 
             List<UserAutomationAppModel> modelList = new List<UserAutomationAppModel>();
-            UserAutomationApp drives = new UserAutomationApp();
-            if (!drives.ReadExternal(inApplicationId, ref modelList, textSearch.Text)) {
+            UserAutomationApp automationApps = new UserAutomationApp();
+            if (!automationApps.ReadExternal(inApplicationId, ref modelList, textSearch.Text)) {
                 ShowMessage("Could not display all the jobs due to an error!", true);
             }
 

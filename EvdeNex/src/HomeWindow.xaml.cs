@@ -315,7 +315,7 @@ namespace EvdeNex
         {
           // Timestamp is in UTC, 24-hour, year-month-day.
           string subtitle = "As of " + System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-          if (exportFunctions.Subitle(subtitle, 20, 10) == false)
+          if (exportFunctions.Subtitle(subtitle, 20, 10) == false)
             throw new ArgumentException("Export to Excel failed!");
           if (exportFunctions.Merge(1, columnCount) == false)
             throw new ArgumentException("Export to Excel failed!");
@@ -446,7 +446,7 @@ namespace EvdeNex
         if (exportFileType == "Excel")
         {
           string subtitle = "As of " + System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-          if (exportFunctions.Subitle(subtitle, 20, 10) == false)
+          if (exportFunctions.Subtitle(subtitle, 20, 10) == false)
             throw new ArgumentException("Export to Excel failed!");
           if (exportFunctions.Merge(1, columnCount) == false)
             throw new ArgumentException("Export to Excel failed!");
@@ -579,7 +579,7 @@ namespace EvdeNex
         if (exportFileType == "Excel")
         {
           string subtitle = "As of " + System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
-          if (exportFunctions.Subitle(subtitle, 20, 10) == false)
+          if (exportFunctions.Subtitle(subtitle, 20, 10) == false)
             throw new ArgumentException("Export to Excel failed!");
           if (exportFunctions.Merge(1, columnCount) == false)
             throw new ArgumentException("Export to Excel failed!");

@@ -541,11 +541,11 @@ DateTime dateNow = DateTime.Now;
 labelClock.Content = dateNow.Hour.ToString("00") + ":" + dateNow.Minute.ToString("00") + ":" + dateNow.Second.ToString("00");
 
 TimeSpan intervalElapsed = dateNow - lastPolled;
-TimeSpan intervalInterval = dispatcherTimer.Interval;
+TimeSpan pollingInterval = dispatcherTimer.Interval;
 // Fraction of the polling interval already elapsed, as a percentage. With a 60 s interval and 15 s
 // since the last poll, this gives 25. lastPolled is reset on every poll, so the bar climbs from 0
 // toward 100 once per interval.
-float percent = ((float)intervalElapsed.Ticks / (float)intervalInterval.Ticks) * 100;
+float percent = ((float)intervalElapsed.Ticks / (float)pollingInterval.Ticks) * 100;
 progressPolling.Value = (int)percent;
 System.Windows.Forms.Application.DoEvents();
 

@@ -245,7 +245,7 @@ namespace MMLibIdle
             // fail saftly if server is down
             if (!webCall.MusicService("Playlists", ref musicPack))
             {
-                ShowMessage(songsFailedMsg, true);
+                ShowMessage(playlistsFailedMsg, true);
                 return;
             }
 

@@ -99,9 +99,9 @@ namespace MMLibIdle
 
                 if(minutes > 0)
                 {
-                    int syncSeconds = seconds - (minutes * 60);
+                    int remainingSeconds = seconds - (minutes * 60);
                     textMinutes.Text = minutes.ToString();
-                    textSeconds.Text = syncSeconds.ToString();
+                    textSeconds.Text = remainingSeconds.ToString();
                 }
             }
         }

@@ -99,8 +99,8 @@ namespace RenteTor
 
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
-      UserRunConfig user = new UserRunConfig();
-      user.Restore(this);
+      UserRunConfig runConfig = new UserRunConfig();
+      runConfig.Restore(this);
     }
 
     private void Window_Rendered(object sender, EventArgs e)
@@ -183,16 +183,16 @@ namespace RenteTor
     {
       ShowMessage("Please wait...");
 
-      string shore, slong;
+      string message, information;
       // On success the returned text is shown with grey info styling. Otherwise it is shown as an
       // error.
-      if (new SpinOffs().SpinMine(keyword, out shore, out slong))
+      if (new SpinOffs().SpinMine(keyword, out message, out information))
       {
-        ShowMessage(shore, false);
+        ShowMessage(message, false);
         return;
       }
 
-      ShowMessage(shore, true);
+      ShowMessage(message, true);
     }
 
     private void ButtonDalraDorWeb_Click(object sender, RoutedEventArgs e)

@@ -64,24 +64,23 @@ namespace SelnoTec  // WPF
 
             //----------
 
-            StartupApplicationMainDriver s = new StartupApplicationMainDriver();
             // Startup must succeed before any database work. On failure the window closes and the
             // constructor returns, skipping the environment list and the first load.
-            StartupAppReturn c = s.LetsGo(this, "rentetor", "SelnoTec", 1, 1, false, MMLibM.Constants.logFileCountLimit, 0);
-            if (!c.ReturnStatus)
+            StartupAppReturn startupReturn = new StartupApplicationMainDriver().LetsGo(this, "rentetor", "SelnoTec", 1, 1, false, MMLibM.Constants.logFileCountLimit, 0);
+            if (!startupReturn.ReturnStatus)
             {
-                string x;
+                string failedLocation;
                 // An empty FailedLocation is replaced with a fixed tag, so the failure message
                 // always ends with something to report.
-                if (c.FailedLocation == "")
+                if (startupReturn.FailedLocation == "")
                 {
-                    x = "(####)";
+                    failedLocation = "(####)";
                 }
                 else
                 {
-                    x = c.FailedLocation;
+                    failedLocation = startupReturn.FailedLocation;
                 }
-                MMLibM.MessageBox.Show(this, "Application startup failed! Contact your administrator.  " + x);
+                MMLibM.MessageBox.Show(this, "Application startup failed! Contact your administrator.  " + failedLocation);
                 Close();
                 return;
             }
@@ -108,27 +107,27 @@ namespace SelnoTec  // WPF
                     // The purpose is written back uppercased into the shared list, so later
                     // comparisons see, for example, "uat" as "UAT" ("User Acceptance").
                     // Unrecognised purposes show as "Other".
-                    string pur = MMLibM.Variables.databases[i].DatabasePurpose.ToUpper();
-                    MMLibM.Variables.databases[i].DatabasePurpose = pur;
-                    string load = "Other";
-                    if (pur == "DEV")
+                    string purpose = MMLibM.Variables.databases[i].DatabasePurpose.ToUpper();
+                    MMLibM.Variables.databases[i].DatabasePurpose = purpose;
+                    string description = "Other";
+                    if (purpose == "DEV")
                     {
-                        load = "Development";
+                        description = "Development";
                     }         
-                    else if (pur == "UAT")
+                    else if (purpose == "UAT")
                     {
-                        load = "User Acceptance";
+                        description = "User Acceptance";
                     }
-                    else if (pur == "PROD")
+                    else if (purpose == "PROD")
                     {
-                        load = "Production";
+                        description = "Production";
                     }
-                    else if (pur == "ADMIN")
+                    else if (purpose == "ADMIN")
                     {
-                        load = "Administration";
+                        description = "Administration";
                     }
                     databases.Add(MMLibM.Variables.databases[i]);
-                    comboBoxEnvironment.Items.Add(load);                   
+                    comboBoxEnvironment.Items.Add(description);                   
                 }
             }
             // Setting SelectedIndex raises SelectionChanged, which switches the connection to the
@@ -416,14 +415,14 @@ namespace SelnoTec  // WPF
 
             JobListCompiler jobCompiler = new JobListCompiler();
 
-            bool useLauncher = jobCompiler.Build(-1, true, true, false, ref launcherJobs);
-            if (!useLauncher)
+            bool launcherJobsOk = jobCompiler.Build(-1, true, true, false, ref launcherJobs);
+            if (!launcherJobsOk)
             {
                 check++;
             }
 
-            bool useService = jobCompiler.Build(-1, true, false, true, ref winServiceJobs);
-            if (!useService)
+            bool serviceJobsOk = jobCompiler.Build(-1, true, false, true, ref winServiceJobs);
+            if (!serviceJobsOk)
             {
                 check++;
             }

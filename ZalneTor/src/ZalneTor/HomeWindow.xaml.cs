@@ -69,19 +69,16 @@ namespace ZalneTor
             // same text.
             Title = BeldaTec.Constants.pageTitle = "RenteTor: Administraction";
 
-            StartupAppReturn retS;
-            StartupApplicationMainDriver main = new();
-
             // On failure the window closes before the environment list is built, so started stays
             // false.
-            retS = main.LetsGo(this, "rentetor", Constants.executableKeyword);
-            if (!retS.ReturnStatus)
+            StartupAppReturn startupReturn = new StartupApplicationMainDriver().LetsGo(this, "rentetor", Constants.executableKeyword);
+            if (!startupReturn.ReturnStatus)
             {
                 string failedLocation;
                 // An empty failure location is replaced with a placeholder so the message never
                 // ends with nothing.
-                if (retS.FailedLocation == "") failedLocation = "(####)";
-                else failedLocation = retS.FailedLocation;
+                if (startupReturn.FailedLocation == "") failedLocation = "(####)";
+                else failedLocation = startupReturn.FailedLocation;
                 MessageBox.Show(this, "Application startup failed! Contact your administrator.  " + failedLocation);
                 // The return is needed: without it the constructor would go on to read databases
                 // after Close.
