@@ -59,7 +59,7 @@ namespace BeldaTec
             // Not too many pending rows and not too far in the future
             List<DateTime> dates = new List<DateTime>();
             ScheduleForecaster scheduleForecaster = new ScheduleForecaster();
-            TimeSpan timeSpan = scheduleForecaster.Forecast(workflow, timeStart, timeNext, timeUntil, ref dates, 10, 0);
+            scheduleForecaster.Forecast(workflow, timeStart, timeNext, timeUntil, ref dates, 10, 0);
             // Insert into the pending table
             if (!analyzeReadWrite.Insert(workflow.WorkflowId, dates, out message))
                 return false;

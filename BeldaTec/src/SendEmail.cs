@@ -96,10 +96,9 @@ namespace BeldaTec
 
             try
             {
-                var state = "send message";
                 // SendAsync returns once the send starts, so true means queued, not delivered.
                 // Failures after that arrive through SendCompleted and never reach this catch.
-                smtp.SendAsync(mail, state);
+                smtp.SendAsync(mail, "send message");
                 return true;
             }
             catch (Exception ex)

@@ -50,8 +50,7 @@ namespace BeldaTec {
             // newList, and Save detects changes by comparing each entry against oldList at the
             // same index.
             foreach(PreferencesModel one in oldList) {
-                PreferencesModel transferQuery = new PreferencesModel();
-                transferQuery = (PreferencesModel)one.Clone();
+                PreferencesModel transferQuery = (PreferencesModel)one.Clone();
                 newList.Add(transferQuery);
             }
             // Clear things out
@@ -884,8 +883,7 @@ namespace BeldaTec {
                    newList[i].PreferenceSubjectId != oldList[i].PreferenceSubjectId)
                    || newList[i].PreferenceSubjectId != oldList[i].PreferenceSubjectId)
                 {
-                    PreferencesModel transfer = new PreferencesModel();
-                    transfer = (PreferencesModel)newList[i].Clone();
+                    PreferencesModel transfer = (PreferencesModel)newList[i].Clone();
                     // ApplicationId is replaced only on the copy sent for writing, after the
                     // identity comparison above has passed.
                     transfer.ApplicationId = MMLibW.Variables.applicationId;

@@ -201,10 +201,9 @@ namespace BeldaTec
                 wipDataModel.ConnectList[index].ConnectId = connectId;
             }
             // Insert reporting
-            List<UserAutomationReportModel> reportModels = new List<UserAutomationReportModel>();
             // reportModels refers to the same list as ReportList, so changes Insert makes to it
             // show in wipDataModel.
-            reportModels = wipDataModel.ReportList;
+            List<UserAutomationReportModel> reportModels = wipDataModel.ReportList;
             UserAutomationReportReadWrite reportReadWrite = new UserAutomationReportReadWrite();
             if (!reportReadWrite.Insert(
                     workflowId,
@@ -219,9 +218,8 @@ namespace BeldaTec
                 return false;
             }
             // Insert notification
-            List<UserAutomationNotifyModel> notifyModels = new List<UserAutomationNotifyModel>();
             // notifyModels likewise refers to the same list as NotifyList.
-            notifyModels = wipDataModel.NotifyList;
+            List<UserAutomationNotifyModel> notifyModels = wipDataModel.NotifyList;
             UserAutomationNotifyReadWrite notificationReadWrite = new UserAutomationNotifyReadWrite();
             if (!notificationReadWrite.Insert(
                     ref notifyModels,

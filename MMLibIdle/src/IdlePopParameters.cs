@@ -62,8 +62,7 @@ namespace MMLibIdle
             string[] segment = parameters.Split(new char[] { ' ', '\0' });
             if (segment.Length < 1) return;
 
-            List<string> parts = new List<string>();
-            parts = segment.ToList();
+            List<string> parts = segment.ToList();
             // Walks backwards so RemoveAt does not shift entries not yet visited.
             for (int i = parts.Count -1; i >= 0; i--) if (parts[i] == "") parts.RemoveAt(i);
             

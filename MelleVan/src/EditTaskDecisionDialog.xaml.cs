@@ -54,8 +54,7 @@ namespace MelleVan
             {
                 oldDecisions.Add(row);
 
-                UserAutomationValueModel newRow = new UserAutomationValueModel();
-                newRow = (UserAutomationValueModel)row.Clone();
+                UserAutomationValueModel newRow = (UserAutomationValueModel)row.Clone();
 
                 newDecisions.Add(newRow);
             }
@@ -632,11 +631,9 @@ namespace MelleVan
                 { highRange = myRow.ToCode; }
             }
 
-            List<FromToModel> orderedRanges = new List<FromToModel>();
-
             // Sorting by FromCode, then ToCode, lets the scan below walk the ranges from low to
             // high, with nextCode holding the highest code covered so far.
-            orderedRanges = myRanges.OrderBy(s => s.FromCode).ThenBy(s => s.ToCode).ToList();
+            List<FromToModel> orderedRanges = myRanges.OrderBy(s => s.FromCode).ThenBy(s => s.ToCode).ToList();
 
             // short circuit out if nothing was entered
             newDecisions[0].Used = false;

@@ -232,8 +232,7 @@ namespace MelleVan
     /// </summary>
     private void CalculateCanvas()
       {
-      Thickness designerMargin = this.Margin;
-      designerMargin = borderDesigner.Margin;
+      Thickness designerMargin = borderDesigner.Margin;
       canvasLeft = designerMargin.Left + 3.00 + 3.00;
       canvasRight = this.ActualWidth - designerMargin.Right - 3.00 - 3.00;
       canvasTop = designerMargin.Top + 3.00 + 3.00;
@@ -498,8 +497,7 @@ namespace MelleVan
         task.ButtonControl.Style = this.Resources[task.Style] as Style;
         task.ButtonControl.Content = task.TaskShortName;
 
-        Thickness buttonMargin = this.Margin;
-        buttonMargin = task.ButtonControl.Margin;
+        Thickness buttonMargin = task.ButtonControl.Margin;
         buttonMargin.Left = task.ControlLeft;
         buttonMargin.Top = task.ControlTop;
         buttonMargin.Right = buttonMargin.Left + task.ButtonControl.Width;
@@ -585,7 +583,6 @@ namespace MelleVan
         connectList[cx].polygon.Fill = Brushes.Gray;
         connectList[cx].polygon.Stroke = Brushes.Gray;
         connectList[cx].polygon.StrokeThickness = 2.00;
-        connectList[cx].pointCollection = new PointCollection();
         connectList[cx].pointCollection = pointCollection;
         }
       return;
@@ -813,8 +810,7 @@ namespace MelleVan
         return;
         }
 
-      UserAutomationTaskModel task = new UserAutomationTaskModel();
-      task = taskList[taskIx];
+      UserAutomationTaskModel task = taskList[taskIx];
 
       WholeDisable();
       Window dialog = null;
@@ -1110,8 +1106,7 @@ namespace MelleVan
       dropPoint = RelativeToWorkspacePoint(dropPoint);
       dropPoint = AlignDropPoint(dropPoint);
 
-      Thickness widgetMargin = this.Margin;
-      widgetMargin = taskModel.ButtonControl.Margin;
+      Thickness widgetMargin = taskModel.ButtonControl.Margin;
       widgetMargin.Left = dropPoint.X - taskModel.ButtonControl.Width/2.00;
       if (widgetMargin.Left < 0.00)
         widgetMargin.Left = 0.00;
@@ -1193,8 +1188,7 @@ namespace MelleVan
       taskModel.ButtonControl.Style = this.Resources[controlStyle] as Style;
       taskModel.ButtonControl.Content = taskType;
 
-      Thickness widgetMargin = this.Margin;
-      widgetMargin = taskModel.ButtonControl.Margin;
+      Thickness widgetMargin = taskModel.ButtonControl.Margin;
       widgetMargin.Left = dropPoint.X - taskModel.ButtonControl.Width/2.00;
       if (widgetMargin.Left < 0.00)
         widgetMargin.Left = 0.00;
@@ -1342,8 +1336,7 @@ namespace MelleVan
         double deltaLeft = (relativePoint.X - originLeft);
         double deltaTop = (relativePoint.Y - originTop);
 
-        Thickness controlMargin = this.Margin;
-        controlMargin = taskList[dragControl].ButtonControl.Margin;
+        Thickness controlMargin = taskList[dragControl].ButtonControl.Margin;
         controlMargin.Left += deltaLeft;
         controlMargin.Right += deltaLeft;
         controlMargin.Top += deltaTop;
@@ -1393,8 +1386,7 @@ namespace MelleVan
       if (dragControl < 0)
         return;
 
-      Thickness controlMargin = this.Margin;
-      controlMargin = taskList[dragControl].ButtonControl.Margin;
+      Thickness controlMargin = taskList[dragControl].ButtonControl.Margin;
       controlMargin.Left += deltaX;
       controlMargin.Right += deltaX;
       controlMargin.Top += deltaY;
@@ -1408,8 +1400,6 @@ namespace MelleVan
 
     private bool IsInsideCanvas(Point testPoint)
       {
-      Thickness screenMargin = this.Margin;
-      Thickness designMargin = borderDesigner.Margin;
       if (testPoint.X <= canvasLeft)
         return false;
       if (testPoint.X >= canvasRight)
@@ -1504,7 +1494,6 @@ namespace MelleVan
       connectModel.polygon.Fill = Brushes.Gray;
       connectModel.polygon.Stroke = Brushes.Gray;
       connectModel.polygon.StrokeThickness = 2.00;
-      connectModel.pointCollection = new PointCollection();
       connectModel.pointCollection = pointCollection;
 
       string messageLit = "";
@@ -1720,8 +1709,7 @@ namespace MelleVan
       if (popControl >= 0 || popConnect >= 0)
         RemovePopMenu();
 
-      Point currentPoint = new Point();
-      currentPoint = e.GetPosition(null);
+      Point currentPoint = e.GetPosition(null);
       if (statsWidget != null)
         StatsCursorSet(currentPoint, "Canvas", "", "", "");
 
@@ -1737,8 +1725,7 @@ namespace MelleVan
         return;
 
       popConnect = foundConnect;
-      Thickness baseMargin = this.Margin;
-      baseMargin = buttonPopConnectorDelete.Margin;
+      Thickness baseMargin = buttonPopConnectorDelete.Margin;
       baseMargin.Left = currentPoint.X;
       baseMargin.Top = currentPoint.Y;
       buttonPopConnectorDelete.Margin = baseMargin;
@@ -1780,8 +1767,7 @@ namespace MelleVan
 
       // The menu sits at the click in window coordinates, since gridPopMenu covers the whole
       // window.
-      Thickness baseMargin = this.Margin;
-      baseMargin = borderPopMenu.Margin;
+      Thickness baseMargin = borderPopMenu.Margin;
       baseMargin.Left = clickPoint.X;
       baseMargin.Top = clickPoint.Y;
       borderPopMenu.Margin = baseMargin;
@@ -1793,8 +1779,7 @@ namespace MelleVan
       if (popControl < 0)
         return;
       bool saved = false;
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[popControl];
+      UserAutomationTaskModel taskModel = taskList[popControl];
       switch (taskList[popControl].Style)
         {
         case "WorkflowStart":
@@ -1862,8 +1847,7 @@ namespace MelleVan
       clickPoint.X = taskList[popControl].ButtonControl.Margin.Left + taskList[popControl].ButtonControl.ActualWidth/2.00;
       clickPoint.Y = taskList[popControl].ButtonControl.Margin.Top + taskList[popControl].ButtonControl.ActualHeight/2.00;
       clickPoint = RelativeToCanvasPoint(clickPoint);
-      Thickness baseMargin = this.Margin;
-      baseMargin = buttonPopMoveStart.Margin;
+      Thickness baseMargin = buttonPopMoveStart.Margin;
       baseMargin.Left = clickPoint.X - buttonPopMoveStart.ActualWidth/2.00;
       baseMargin.Top = clickPoint.Y - buttonPopMoveStart.ActualHeight/2.00;
       buttonPopMoveStart.Margin = baseMargin;
@@ -1997,8 +1981,7 @@ namespace MelleVan
     /// </summary>
     private void HidePopMenu()
       {
-      Thickness popMargin = this.Margin;
-      popMargin = borderPopMenu.Margin;
+      Thickness popMargin = borderPopMenu.Margin;
       popMargin.Left = -200.00;
       popMargin.Top = -200.00;
       borderPopMenu.Margin = popMargin;
@@ -2025,8 +2008,7 @@ namespace MelleVan
     private void CanvasStart_DoubleClick(object sender, MouseButtonEventArgs e)
       {
       EndTrack();
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[0];
+      UserAutomationTaskModel taskModel = taskList[0];
 
       ShowStartOptions(ref taskModel);
       PopulateScreen();
@@ -2041,8 +2023,7 @@ namespace MelleVan
       if (foundControl < 0)
         return;
 
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[foundControl];
+      UserAutomationTaskModel taskModel = taskList[foundControl];
 
       if (ShowProcessOptions(ref taskModel))
         taskList[foundControl] = taskModel;
@@ -2081,8 +2062,7 @@ namespace MelleVan
       if (valueList.Count == 0)
         return false;
 
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[decisionIx];
+      UserAutomationTaskModel taskModel = taskList[decisionIx];
 
       if (!ShowDecisionOptions(ref taskModel))
         return false;
@@ -2251,8 +2231,7 @@ namespace MelleVan
         return false;
       taskList[valueControl].ButtonControl.Content = valueList[ix].TaskShortName;
 
-      Thickness buttonMargin = this.Margin;
-      buttonMargin = taskList[valueControl].ButtonControl.Margin;
+      Thickness buttonMargin = taskList[valueControl].ButtonControl.Margin;
       double changeLeft = valueList[ix].ControlLeft - buttonMargin.Left;
       double changeTop = valueList[ix].ControlTop - buttonMargin.Top;
       buttonMargin.Left += changeLeft;
@@ -2294,8 +2273,7 @@ namespace MelleVan
       if (foundControl < 0)
         return;
 
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[foundControl];
+      UserAutomationTaskModel taskModel = taskList[foundControl];
 
       if (ShowNotifyOptions(ref taskModel))
         taskList[foundControl] = taskModel;
@@ -2313,8 +2291,7 @@ namespace MelleVan
       if (foundControl < 0)
         return;
 
-      UserAutomationTaskModel taskModel = new UserAutomationTaskModel();
-      taskModel = taskList[foundControl];
+      UserAutomationTaskModel taskModel = taskList[foundControl];
 
       if (ShowReportOptions(ref taskModel))
         taskList[foundControl] = taskModel;
