@@ -23,18 +23,18 @@ namespace BeldaTec
         /// <summary>
         /// Across these models, 1 January 1900 marks a date that has not been set.
         /// </summary>
-        public DateTime pendingFirstDate { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime pendingLastDate { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime pendingNextDate { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public TimeSpan pendingInterval { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+        public DateTime pendingFirstDate { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime pendingLastDate { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime pendingNextDate { get; set; } = MMLibD.Constants.emptyDate;
+        public TimeSpan pendingInterval { get; set; } = Constants.zeroTimeSpan;
 
         // Running Status
         public bool jobStarted { get; set; } = false;
         public bool jobDispatched { get; set; } = false;
         public bool jobEnded { get; set; } = false;
         public bool jobFailed { get; set; } = false;
-        public DateTime jobStartTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime jobEndTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
+        public DateTime jobStartTime { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime jobEndTime { get; set; } = MMLibD.Constants.emptyDate;
         public string jobMessage { get; set; } = "";
         public bool jobOverrunWarned { get; set; } = false;
         public bool jobOverrunTerminated { get; set; } = false;
@@ -49,8 +49,8 @@ namespace BeldaTec
     public class JobRunningStepModel
     {
         public int taskId { get; set; } = -1;
-        public DateTime stepStartTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime stepEndTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
+        public DateTime stepStartTime { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime stepEndTime { get; set; } = MMLibD.Constants.emptyDate;
         public bool stepFailed { get; set; } = false;
         public bool stepResponding { get; set; } = false;
         public bool stepHasExited { get; set; } = false;

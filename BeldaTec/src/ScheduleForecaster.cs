@@ -21,7 +21,7 @@ namespace BeldaTec
         {
             int monthStep;
             int firstStep = 0;
-            TimeSpan jobSpan = new TimeSpan(0, 0, 0, 0, 0);
+            TimeSpan jobSpan = Constants.zeroTimeSpan;
             pendingDates.Clear();
 
             if (workflow.CompletedInd == true || workflow.DisabledInd == true)
@@ -128,7 +128,7 @@ namespace BeldaTec
             // method returns with an empty list.
             if (workflow.FrequencyKeyword == "oninterval")
             { 
-                if (jobSpan == new TimeSpan(0, 0, 0, 0, 0) && workflow.IntervalMonths == 0)
+                if (jobSpan == Constants.zeroTimeSpan && workflow.IntervalMonths == 0)
                     return jobSpan;
 
                 while (scheduledDateTime <= endDateTime || pendingDates.Count <= minCount)
@@ -154,7 +154,7 @@ namespace BeldaTec
         /// </summary>
         public TimeSpan GetJobSpan(UserAutomationWorkflowModel workflow)
         {
-            TimeSpan jobSpan = new TimeSpan(0, 0, 0, 0, 0);
+            TimeSpan jobSpan = Constants.zeroTimeSpan;
 
             if (workflow.CompletedInd == true || workflow.DisabledInd == true)
                 return jobSpan;

@@ -86,11 +86,11 @@ namespace BeldaTec
                         // The stored TimeOffset is reduced by MMLibD.Constants.span24Hours to give
                         // the offset that is added to the UTC start time below; zero is stored unshifted.
                         model.TimeOffset = reader.GetTimeSpan(reader.GetOrdinal("TimeOffset"));
-                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
+                        if (model.TimeOffset != Constants.zeroTimeSpan) model.TimeOffset -= MMLibD.Constants.span24Hours;
                         model.ShowUTCTime = model.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
                         model.ShowLocalTime = (model.StartTime + model.TimeOffset).ToString("yyyy-MM-dd HH:mm:ss");
                         model.ShowStartTime = "";
-                        model.LapsTime = new TimeSpan(0, 0, 0, 0, 0);
+                        model.LapsTime = Constants.zeroTimeSpan;
                         model.ShowLapsTime = "";
                         // An EndTime earlier than StartTime leaves the run time at zero and its
                         // text empty.

@@ -21,8 +21,8 @@ namespace BeldaTec
         /// <summary>
         /// Read treats StartTime and EndTime as UTC.
         /// </summary>
-        public DateTime StartTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime EndTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
+        public DateTime StartTime { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime EndTime { get; set; } = MMLibD.Constants.emptyDate;
         public bool RespondingInd { get; set; } = false;
         public bool JobEndedInd { get; set; } = false;
         public bool JobFailedInd { get; set; } = false;
@@ -40,8 +40,8 @@ namespace BeldaTec
         public Process SubmitProcess { get; set; } = null;
         public ProcessStartInfo SubmitStartInfo { get; set; } = null;
         public string WorkflowName { get; set; } = "";
-        public TimeSpan LapsTime { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
-        public TimeSpan TimeOffset { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+        public TimeSpan LapsTime { get; set; } = Constants.zeroTimeSpan;
+        public TimeSpan TimeOffset { get; set; } = Constants.zeroTimeSpan;
         public string ShowStartTime { get; set; } = "";
         public string ShowLapsTime { get; set; } = "";
         public string SubmittedVia { get; set; } = "";

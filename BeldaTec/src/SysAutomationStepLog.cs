@@ -49,13 +49,13 @@ namespace BeldaTec
                         // The workflow offset comes from a time column minus span24Hours. A
                         // workflow with no offset gets '00:00:00' from ISNULL, which stays zero.
                         model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset"));
-                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
+                        if (model.TimeOffset != Constants.zeroTimeSpan) model.TimeOffset -= MMLibD.Constants.span24Hours;
                         model.ShowStartTime = "";
                         // ShowUTCTime prints StartTime as stored; only ShowLocalTime has the
                         // offset added.
                         model.ShowUTCTime = model.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
                         model.ShowLocalTime = (model.StartTime + model.TimeOffset).ToString("yyyy-MM-dd HH:mm:ss");
-                        model.LapsTime = new TimeSpan(0, 0, 0, 0, 0);
+                        model.LapsTime = Constants.zeroTimeSpan;
                         model.ShowLapsTime = "";
                         // An EndTime earlier than StartTime keeps LapsTime at zero and
                         // ShowLapsTime blank.
@@ -161,7 +161,7 @@ namespace BeldaTec
                         model.StartTime = data.GetDateTime(data.GetOrdinal("StartTime"));
                         model.ShowUTCTime = model.StartTime.ToString("yyyy-MM-dd HH:mm:ss");
                         model.TimeOffset = data.GetTimeSpan(data.GetOrdinal("TimeOffset"));
-                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours;
+                        if (model.TimeOffset != Constants.zeroTimeSpan) model.TimeOffset -= MMLibD.Constants.span24Hours;
                         model.ShowLocalTime = (model.StartTime + model.TimeOffset).ToString("yyyy-MM-dd HH:mm:ss");
                         model.EndTime = data.GetDateTime(data.GetOrdinal("EndTime"));
                         // Job start and end rows have EndTime equal to StartTime, so they show

@@ -16,8 +16,8 @@ namespace BeldaTec
         public int CompanyId { get; set; } = -1;
         public int WorkflowId { get; set; } = -1;
         public int TaskId { get; set; } = -1;
-        public DateTime StartTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
-        public DateTime EndTime { get; set; } = new DateTime(1900, 1, 1, 0, 0, 0);
+        public DateTime StartTime { get; set; } = MMLibD.Constants.emptyDate;
+        public DateTime EndTime { get; set; } = MMLibD.Constants.emptyDate;
         public bool SubmitFailedInd { get; set; } = false;
         public bool RespondingInd { get; set; } = false;
         public bool HasExitedInd { get; set; } = false;

@@ -20,9 +20,9 @@ namespace BeldaTec
         public string TaskType { get; set; } = "";
         public DateTime StartTime { get; set; } = MMLibD.Constants.emptyDate;
         public DateTime EndTime { get; set; } = MMLibD.Constants.emptyDate;
-        public TimeSpan LapsTime { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+        public TimeSpan LapsTime { get; set; } = Constants.zeroTimeSpan;
         public string TimeZone { get; set; } = "";
-        public TimeSpan TimeOffset { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+        public TimeSpan TimeOffset { get; set; } = Constants.zeroTimeSpan;
         public bool SubmitFailedInd { get; set; } = false;
         public bool RespondingInd { get; set; } = false;
         public bool HasExitedInd { get; set; } = false;

@@ -149,7 +149,7 @@ namespace BeldaTec
             valueList.Clear();
             // Slots that no row fills keep Used at the model's default, which is how a caller
             // tells an empty branch from a set one.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < Constants.decisionsCount; i++)
             {
                 UserAutomationValueModel valueModel = new UserAutomationValueModel();
                 valueModel.ValueSeq = i;

@@ -52,7 +52,7 @@ namespace BeldaTec {
     public DateTime RunDateTime { get; set; } = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0);
     public DateTime CurrentDateTime { get; set; } = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0); // not stored in database
     public string TimeZone { get; set; } = "";
-    public TimeSpan TimeOffset { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+    public TimeSpan TimeOffset { get; set; } = Constants.zeroTimeSpan;
     public DateTime EndDateTime { get; set; } = MMLibD.Constants.emptyDate;
     public int IntervalMonths { get; set; } = 0;
     public int IntervalWeeks { get; set; } = 0;
@@ -61,8 +61,8 @@ namespace BeldaTec {
     public int IntervalMinutes { get; set; } = 0;
     public bool ConcurrentRunInd { get; set; } = false;
 
-    public TimeSpan OverrunWarningAfter { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
-    public TimeSpan OverrunTerminateAfter { get; set; } = new TimeSpan(0, 0, 0, 0, 0);
+    public TimeSpan OverrunWarningAfter { get; set; } = Constants.zeroTimeSpan;
+    public TimeSpan OverrunTerminateAfter { get; set; } = Constants.zeroTimeSpan;
 
     public bool MissedIgnoreInd { get; set; } = false;
     public bool MissedRunCatchUpInd { get; set; } = false;

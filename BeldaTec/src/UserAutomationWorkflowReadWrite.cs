@@ -78,7 +78,7 @@ namespace BeldaTec {
                         // write. Taking span24Hours as one day, an offset of -05:00 is written as
                         // 19:00:00 and read back as -05:00. The two sides must change together, or
                         // offsets drift by a day on every save.
-                        if (model.TimeOffset != new TimeSpan(0, 0, 0, 0, 0)) model.TimeOffset -= MMLibD.Constants.span24Hours; // lower DB limit is '00:00:00.0000000'
+                        if (model.TimeOffset != Constants.zeroTimeSpan) model.TimeOffset -= MMLibD.Constants.span24Hours; // lower DB limit is '00:00:00.0000000'
                         model.CurrentDateTime = dr.GetDateTime(dr.GetOrdinal("CurrentDateTime"));
                         model.EndDateTime = dr.GetDateTime(dr.GetOrdinal("EndDateTime"));
                         model.IntervalMonths = dr.GetInt16(dr.GetOrdinal("IntervalMonths"));
@@ -248,7 +248,7 @@ namespace BeldaTec {
             // This is the write half of the TimeOffset shift in Read. Zero passes through
             // unshifted because a stored 00:00:00 is read back as zero. Any non-zero offset that
             // lands on 00:00:00 after the shift would also come back as zero.
-            if (model.TimeOffset == new TimeSpan(0, 0, 0, 0, 0)) command.Parameters.AddWithValue("@TimeOffset", model.TimeOffset);
+            if (model.TimeOffset == Constants.zeroTimeSpan) command.Parameters.AddWithValue("@TimeOffset", model.TimeOffset);
             else command.Parameters.AddWithValue("@TimeOffset", model.TimeOffset + MMLibD.Constants.span24Hours);
             command.Parameters.AddWithValue("@CurrentDateTime", model.CurrentDateTime);
             command.Parameters.AddWithValue("@EndDateTime", model.EndDateTime);

@@ -314,7 +314,7 @@ namespace MelleVan
             // Find the UTC time zone
             ShowMessage("");
             string timeZone = TimeZoneInfo.Utc.Id;
-            TimeSpan timeOffset = new TimeSpan(0,0,0,0,0);
+            TimeSpan timeOffset = BeldaTec.Constants.zeroTimeSpan;
             FindTimeZone(timeZone, timeOffset);
 
         } // End - Jump to UTC button

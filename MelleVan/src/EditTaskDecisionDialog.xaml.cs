@@ -584,7 +584,7 @@ namespace MelleVan
                 ReviewDecisionValue(ix);
             }
 
-            uint lowRange = 2147483648; // 2^31
+            uint lowRange = BeldaTec.Constants.maxExitCode;
             uint highRange = 0;
             List<FromToModel> myRanges = new List<FromToModel>();
 
@@ -593,7 +593,7 @@ namespace MelleVan
             // [3,2^31] and GT gives [4,2^31]. Unsigned arithmetic is unchecked unless the build
             // turns checking on, so LT 0 makes ToCode 4294967295 and GT 4294967295 makes FromCode
             // 0.
-            for (int ix = 1; ix < 6; ix++)
+            for (int ix = 1; ix < BeldaTec.Constants.decisionsCount; ix++)
             {
                 FromToModel myRow = new FromToModel();
 
@@ -604,20 +604,20 @@ namespace MelleVan
                         myRow.ToCode = newDecisions[ix].ExitCode;
                         break;
                     case "LE":
-                        myRow.FromCode = 0; // LowRange
+                        myRow.FromCode = BeldaTec.Constants.minExitCode;
                         myRow.ToCode = newDecisions[ix].ExitCode;
                         break;
                     case "LT":
-                        myRow.FromCode = 0; // LowRange
+                        myRow.FromCode = BeldaTec.Constants.minExitCode;
                         myRow.ToCode = newDecisions[ix].ExitCode - 1;
                         break;
                     case "GE":
                         myRow.FromCode = newDecisions[ix].ExitCode;
-                        myRow.ToCode = 2147483648; // HighRange
+                        myRow.ToCode = BeldaTec.Constants.maxExitCode;
                         break;
                     case "GT":
                         myRow.FromCode = newDecisions[ix].ExitCode + 1;
-                        myRow.ToCode = 2147483648; // HighRange
+                        myRow.ToCode = BeldaTec.Constants.maxExitCode;
                         break;
                     default:
                         continue;
@@ -642,7 +642,7 @@ namespace MelleVan
             // codes. With no conditions, lowRange stays at 2^31, so Other is needed. With only "LE
             // 5", highRange is 5, so Other is needed. The gap scan below only matters when some
             // range reaches code 0 and some reaches 2^31 or above.
-            if (lowRange > 0 || highRange < 2147483648)
+            if (lowRange > BeldaTec.Constants.minExitCode || highRange < BeldaTec.Constants.maxExitCode)
             { newDecisions[0].Used = true; }
 
             uint nextCode = 0;

@@ -919,7 +919,7 @@ namespace MelleVan
       valueCriteria = "";
       valueList.Clear();
 
-      for (int ix = 0; ix < 6; ix++)
+      for (int ix = 0; ix < BeldaTec.Constants.decisionsCount; ix++)
         {
         UserAutomationValueModel value = new UserAutomationValueModel();
         value.ValueSeq = ix;
@@ -2546,7 +2546,7 @@ namespace MelleVan
       task = (UserAutomationTaskModel)Variables.dialogTask.Clone();
       task.ButtonControl.Content = task.TaskShortName;
       valueList.Clear();
-      for (int ix = 0; ix < 6; ix++)
+      for (int ix = 0; ix < BeldaTec.Constants.decisionsCount; ix++)
         valueList.Add(Variables.decisions[ix]);
 
       string messageLit;

@@ -29,7 +29,7 @@ namespace MelleVan
 		/// <summary>
 		/// Offset of the chosen zone from UTC on the entered run date, taken when Validate runs.
 		/// </summary>
-		TimeSpan selectedTimeOffset = new TimeSpan(0, 0, 0, 0, 0);
+		TimeSpan selectedTimeOffset = BeldaTec.Constants.zeroTimeSpan;
 		List<TimeZoneInfo> timeZones = new List<TimeZoneInfo>();
 		SysAutomationJobReportModel pendingJob = new SysAutomationJobReportModel();
 		List<SysAutomationJobReportModel> historyList = new List<SysAutomationJobReportModel>();
