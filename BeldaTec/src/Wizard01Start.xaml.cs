@@ -46,8 +46,8 @@ namespace BeldaTec {
       tSB.AppendLine("");
       tSB.AppendLine("We will guide you next through the steps of setting up this software for your company and needs.  This will include:");
       tSB.AppendLine("");
-      // The registration and company steps are listed only when runItialInstallation is set.
-      if (inWizardDriver.runItialInstallation) {
+      // The registration and company steps are listed only when runInitialInstallation is set.
+      if (inWizardDriver.runInitialInstallation) {
         tSB.AppendLine("  •  Registering your installation");
         tSB.AppendLine("  •  Providing your company information");
         tSB.AppendLine("  •  Providing your company contact information");

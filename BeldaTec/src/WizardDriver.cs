@@ -14,7 +14,7 @@ namespace BeldaTec
         /// Adds the splash and licence (registration and company) pages, which Wizard01Start lists
         /// only when this is set.
         /// </summary>
-        public bool runItialInstallation = true;
+        public bool runInitialInstallation = true;
         public int wizardCurrent = 0;
         public int wizardCount = 0;
         public List<string> wizardPages = new List<string>();
@@ -31,9 +31,9 @@ namespace BeldaTec
         /// </summary>
         public void BuildPages(bool initialInstallation)
         {
-            runItialInstallation = initialInstallation;
+            runInitialInstallation = initialInstallation;
             wizardPages = new List<string>() { "Wizard01Start" };
-            if (runItialInstallation) wizardPages.AddRange(new string[] { "Wizard02Splash", "Wizard03License" });
+            if (runInitialInstallation) wizardPages.AddRange(new string[] { "Wizard02Splash", "Wizard03License" });
             wizardPages.AddRange(new string[] { "Wizard11EmailSender", "Wizard12EmailContacts", "Wizard13Applications", "Wizard14Workflows", "Wizard15AppRunway", "Wizard16IdleApps", "Wizard99End" });
             wizardCount = wizardPages.Count;
             wizardCurrent = 0;
