@@ -126,15 +126,9 @@ namespace MelleVan
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            // A close from the title bar sets the cancelled message and shows the parent; isClosing
-            // keeps the Finish, Cancel and failure paths from running it a second time.
-            if(!isClosing)
-            {
-                isClosing = true;
-                MMLibM.Variables.homeReturningMessage = inWorkflowId < 0 ? "Task adding cancelled" : "Task editing cancelled";
-                Display.RestoreWindowCoordinates(this, inParent);
-                inParent.Show();
-            }
+            // A close from the title bar goes through CancelMaint; isClosing keeps the Finish,
+            // Cancel and failure paths from running it a second time.
+            if(!isClosing) CancelMaint();
         }
 
 /* application user events */
@@ -156,7 +150,7 @@ namespace MelleVan
                 return;
             }
 
-            // Set before Close so Window_Closing skips its cancel and the saved job's return
+            // Set before Close so Window_Closing skips CancelMaint and the saved job's return
             // message is not replaced by a cancelled one.
             isClosing = true;
 
@@ -167,8 +161,13 @@ namespace MelleVan
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
         {
             CancelMaint();
+            Close();
         }
 
+        /// <summary>
+        /// Sets the cancelled message and shows the parent; closing is left to the caller, so it
+        /// also serves Window_Closing.
+        /// </summary>
         private void CancelMaint()
         {
             if(inWorkflowId < 0)
@@ -183,7 +182,6 @@ namespace MelleVan
             isClosing = true;
 
             ReturnToParent();
-            this.Close();
         }
 
         private void ButtonInstructions_Click(object sender, RoutedEventArgs e)

@@ -246,17 +246,13 @@ namespace MelleVan
       }
 
     /// <summary>
-    /// A title-bar close sets the cancelled message and shows the parent, unless Finish, Cancel
-    /// or a failed load has already set isClosing.
+    /// A title-bar close goes through CancelMaint, unless Finish, Cancel or a failed load has
+    /// already set isClosing.
     /// </summary>
     private void Window_Closing(object sender, CancelEventArgs e)
       {
       if (!isClosing)
-        {
-        MMLibM.Variables.homeReturningMessage = inWorkflowId < 0 ? "Workflow adding cancelled" : "Workflow editing cancelled";
-        isClosing = true;
-        ReturnToParent();
-        }
+        CancelMaint();
 
       if (statsWidget != null)
         statsWidget.Close();
@@ -285,6 +281,7 @@ namespace MelleVan
     private void ButtonCancel_Click(object sender, RoutedEventArgs e)
       {
       CancelMaint();
+      Close();
       }
 
     private void ButtonControls_Click(object sender, RoutedEventArgs e)
@@ -311,7 +308,6 @@ namespace MelleVan
         MMLibM.Variables.homeReturningMessage = "Workflow editing cancelled";
       isClosing = true;
       ReturnToParent();
-      this.Close();
       }
 
     private void ButtonStatsWidget_Click(object sender, RoutedEventArgs e)

@@ -20,8 +20,8 @@ namespace MelleVan
 		UserAutomationWorkflowModel workflowModel = new UserAutomationWorkflowModel();
 		bool isVisible = true;
 		/// <summary>
-		/// Set before Save or Cancel closes the window, so Window_Closing does not cancel a second
-		/// time.
+		/// Set before Save or Cancel closes the window, so Window_Closing does not run CancelMaint
+		/// a second time.
 		/// </summary>
 		bool isClosing = false;
 		DateTime selectedRunDateTime = MMLibD.Constants.emptyDate;
@@ -115,9 +115,7 @@ namespace MelleVan
 		{
 			if (!isClosing)
 			{
-				MMLibM.Variables.homeReturningMessage = "''Run Once' is cancelled";
-				isClosing = true;
-				ReturnToParent();
+				CancelMaint();
 			}
 		}
 
@@ -142,6 +140,7 @@ namespace MelleVan
 		private void ButtonCancel_Click(object sender, RoutedEventArgs e)
 		{
 			CancelMaint();
+			Close();
 		}
 
 		private void CancelMaint()
@@ -149,7 +148,6 @@ namespace MelleVan
 			MMLibM.Variables.homeReturningMessage = "''Run Once' is cancelled";
 			isClosing = true;
 			ReturnToParent();
-			Close();
 		}
 
 		private void ReturnToParent()
