@@ -316,6 +316,9 @@ namespace MelleVan
         {
             ShowMessage("", true);
 
+            // A connector already stored, as on a second pass through the wizard, is not added again.
+            if(connectList.Exists(c => c.TaskId == taskId && c.NextTaskId == nextTaskId)) return true;
+
             string errmsg;
 
         // update queue
@@ -690,8 +693,7 @@ namespace MelleVan
 
         // add connection between start and process
 
-            if(!ConnectorExists(taskList[startIx].TaskId, taskList[processIx].TaskId)
-                && !CreateTaskConnector(taskList[startIx].TaskId, taskList[processIx].TaskId)) return false;
+            if(!CreateTaskConnector(taskList[startIx].TaskId, taskList[processIx].TaskId)) return false;
 
             return true;
         }
@@ -818,15 +820,9 @@ namespace MelleVan
 
         // add connection between process and end
 
-            if(!ConnectorExists(taskList[processIx].TaskId, taskList[endIx].TaskId)
-                && !CreateTaskConnector(taskList[processIx].TaskId, taskList[endIx].TaskId)) return false;
+            if(!CreateTaskConnector(taskList[processIx].TaskId, taskList[endIx].TaskId)) return false;
 
             return true;
-        }
-
-        private bool ConnectorExists(int taskId, int nextTaskId)
-        {
-            return connectList.Exists(c => c.TaskId == taskId && c.NextTaskId == nextTaskId);
         }
 
 /* shared functions */
