@@ -248,7 +248,7 @@ namespace BeldaTec {
 
       // add jobs triggered by file arrival or ending job; there are no records for these in the pending
       //   delayed jobs queue
-      BuildNonSchedulePendingJobs();
+      BuildNonSchedulePendingJobs(workflowId);
 
       // get the pending jobs
       int days = 0;
@@ -307,7 +307,7 @@ namespace BeldaTec {
     //build non schedule pending jobs to add to the pending list; these are pending jobs that have not yet
     //been launched - jobs that are trigger by file or ending job; this is different from the job list
     //that are newer had a launch attempt made
-    private void BuildNonSchedulePendingJobs() {
+    private void BuildNonSchedulePendingJobs(int workflowId) {
       for (int i = 0; i < jobsList.Count; i++) { //always 1 or more
         // if not a usable job, skip it
         if (jobsList[i].workflow.DraftInd == true || //its not ready to use yet
@@ -315,7 +315,7 @@ namespace BeldaTec {
             jobsList[i].workflow.SuspendedInd == true || //its suspended by the operator
             jobsList[i].workflow.DisabledInd == true) //it has been turned off
           continue;
-        if (comboBoxJobs.SelectedIndex > 0 && workflowList[comboBoxJobs.SelectedIndex] != jobsList[i].workflow.WorkflowId)
+        if (workflowId != -1 && workflowId != jobsList[i].workflow.WorkflowId)
           continue;
 
         // process non-schedule jobs
