@@ -74,6 +74,12 @@ public sealed class DataTests(SqlServerFixture db)
         Assert.Equal(tasks.Select(t => t.TaskId), read.Select(t => t.TaskId));
         Assert.Equal(("Process", 10.5, "/bin/echo", "-n hi", 4000000000u), (read[1].TaskType, read[1].ControlLeft, read[1].CommandExec, read[1].CommandParameters, read[1].ExitCode));
         Assert.Equal(new[] { (tasks[0].TaskId, tasks[1].TaskId), (tasks[1].TaskId, tasks[2].TaskId) }, links.Select(c => (c.TaskId, c.NextTaskId)));
+
+        // A start dialog's cancel tidies up under its own company only.
+        MMLibM.Variables.companyId = 2;
+        try { Assert.True(new UserAutomationWorkflowReadWrite().TidyUp(id, out _)); }
+        finally { MMLibM.Variables.companyId = 1; }
+        Assert.Equal("Round trip", Read(id).WorkflowName);
     }
 
     [Fact]
@@ -173,6 +179,9 @@ public sealed class DataTests(SqlServerFixture db)
         Assert.True(new SysAutomationStepLog().ReadSteps(job.AutomationJobLogId, ref steps));
         Assert.Equal(new[] { "(job start)", "Process", "(job end)" }, steps.Select(s => s.TaskName));
         Assert.Equal(("Exited", "3000000000", "00:00:30.00"), (steps[1].Status, steps[1].ShowExitCode, steps[1].ShowLapsTime));
+        Assert.True(new SysAutomationStepLog().ReadJob(5, ref jobs, job.AutomationJobLogId));
+        read = Assert.Single(jobs);
+        Assert.Equal(("Completed", "Launcher", "00:00:30.00"), (read.Status, read.SubmittedVia, read.ShowLapsTime));
     }
 
     [Fact]
@@ -191,9 +200,12 @@ public sealed class DataTests(SqlServerFixture db)
     [Fact]
     public void ValidationFailsOnceAStepLosesItsLink()
     {
-        int id = Workflow("Validated", out _);
+        int id = Workflow("Validated", out List<UserAutomationTaskModel> tasks);
         Assert.True(new JobValidations().Check(id, out string message));
         Assert.Equal("", message);
+        List<JobConnectionLinkModel> connections = new();
+        Assert.True(new UserAutomationWorkflowReadWrite().ReadConnections(id, ref connections));
+        Assert.Equal((tasks[0].TaskId, tasks[2].TaskId), connections.Where(c => c.TaskType == "Process").Select(c => (c.BeforeTaskId, c.AfterTaskId)).Single());
         List<UserAutomationConnectModel> links = Children(id).Item2;
         Assert.True(new UserAutomationConnectReadWrite().DeleteConnect(id, links[1].ConnectId, out _));
         Assert.False(new JobValidations().Check(id, out message));

@@ -19,8 +19,8 @@ namespace BeldaTec
         public bool ReadJob(int rowsLimit, ref List<SysAutomationJobReportModel> stepLog, int jobLogId = -1, int stepLogId = -1)
         {
             stepLog.Clear();
-            string inputCommand = "SELECT S.[AutomationJobLogId], S.[AutomationStepLogId], S.[WorkflowId], S.[TaskId], S.[StartTime], S.[EndTime], S.[SubmitFailedInd], S.[RespondingInd], S.[HasExitedInd], S.[ExitCode], S.[Message], S.[MessageTrimmedInd], ISNULL(W.[WorkflowName],'') AS [WorkflowName], ISNULL(W.[TimeOffset],'00:00:00') AS [TimeOffset], ISNULL(T.[TaskName],'') AS [TaskName], ISNULL(T.[TaskShortName],'') AS [TaskShortName], ISNULL(T.[TaskType],'') AS [TaskType] " +
-                " FROM [dbo].[SysAutomationStepLog] S LEFT OUTER JOIN [dbo].[UserAutomationWorkflow] W ON W.[CompanyId] = S.[CompanyId] " +
+            string inputCommand = "SELECT S.[AutomationJobLogId], S.[AutomationStepLogId], S.[WorkflowId], S.[TaskId], S.[StartTime], S.[EndTime], S.[SubmitFailedInd], S.[RespondingInd], S.[HasExitedInd], S.[ExitCode], S.[Message], S.[MessageTrimmedInd], ISNULL(W.[WorkflowName],'') AS [WorkflowName], ISNULL(W.[TimeOffset],'00:00:00') AS [TimeOffset], ISNULL(T.[TaskName],'') AS [TaskName], ISNULL(T.[TaskShortName],'') AS [TaskShortName], ISNULL(T.[TaskType],'') AS [TaskType], J.[ViaLauncherInd], J.[ViaWinServiceInd], J.[JobClosedInd] AS [ClosedInd], J.[JobEndedInd] AS [JobCompletedInd], J.[JobFailedInd] " +
+                " FROM [dbo].[SysAutomationStepLog] S INNER JOIN [dbo].[SysAutomationJobLog] J ON J.[CompanyId] = S.[CompanyId] AND J.[AutomationJobLogId] = S.[AutomationJobLogId] LEFT OUTER JOIN [dbo].[UserAutomationWorkflow] W ON W.[CompanyId] = S.[CompanyId] " +
                 "                                                 AND W.[WorkflowId] = S.[WorkflowId] LEFT OUTER JOIN [dbo].[UserAutomationTask] T ON T.[CompanyId] = S.[CompanyId] " +
                 "                                                 AND T.[WorkflowId] = S.[WorkflowId] " +
                 "                                                 AND T.[TaskId] = S.[TaskId] " +

@@ -373,11 +373,12 @@ namespace BeldaTec {
 
         public bool TidyUp(int workflowId, out string message) {
             message = "";
-            // The workflow row is deleted only when the current company has no task rows under
-            // that id. Calling this for a workflow that has tasks deletes nothing and still
-            // returns true. On success message stays empty.
+            // The current company's workflow row is deleted only when that company has no task
+            // rows under that id. Calling this for a workflow that has tasks deletes nothing and
+            // still returns true. On success message stays empty.
             string comText = "DELETE FROM [dbo].[UserAutomationWorkflow] " +
-                             "WHERE [WorkflowId] = @WorkflowId " +
+                             "WHERE [CompanyId] = @CompanyId " +
+                             "AND [WorkflowId] = @WorkflowId " +
                              "AND NOT EXISTS ( " +
                                  "SELECT 1 FROM [dbo].[UserAutomationTask] " +
                                  "WHERE [CompanyId] = @CompanyId " +
@@ -413,8 +414,8 @@ namespace BeldaTec {
             // appears once per combination. -1 marks the side with no link. There is no ORDER BY,
             // so row order is not fixed.
             string comText = "SELECT T.[TaskId], T.[TaskType], T.[TaskName], T.[TaskShortName], " +
-                              "ISNULL(B.[NextTaskId],-1) AS [BeforeTaskId], " +
-                              "ISNULL(A.[TaskId],-1) AS [AfterTaskId] " +
+                              "ISNULL(B.[TaskId],-1) AS [BeforeTaskId], " +
+                              "ISNULL(A.[NextTaskId],-1) AS [AfterTaskId] " +
                               "FROM [dbo].[UserAutomationTask] T " +
                               "LEFT OUTER JOIN [dbo].[UserAutomationConnect] B " +
                                  "ON B.[CompanyId] = T.[CompanyId] " +
