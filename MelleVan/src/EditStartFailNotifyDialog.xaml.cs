@@ -22,6 +22,7 @@ namespace MelleVan
         private Window inParent;
         private UserAutomationWorkflowModel newWorkflow = new UserAutomationWorkflowModel();
         private int inWorkflowId;
+        private int inStartTaskId = -1;
         private bool inWizardMode;
         private string saveTraceLocale;
         private bool started;
@@ -36,7 +37,7 @@ namespace MelleVan
 
         // Constructor
         public EditStartFailNotifyDialog(Window parent, int workflowId,
-            UserAutomationWorkflowModel newWIP, bool wizardMode)
+            UserAutomationWorkflowModel newWIP, bool wizardMode, int startTaskId)
         {
             InitializeComponent();
             MMLibM.Variables.traceLocale = myClass;
@@ -44,6 +45,7 @@ namespace MelleVan
             inParent = parent;
             inWorkflowId = workflowId;
             inWizardMode = wizardMode;
+            inStartTaskId = startTaskId;
             // Edits go to a copy, so Cancel, which never calls Save, leaves the caller's model as
             // it was.
             newWorkflow = (UserAutomationWorkflowModel)newWIP.Clone();
@@ -101,7 +103,7 @@ namespace MelleVan
                 return;
             }
 
-            if (!functions.ReadOuter(newWorkflow.WorkflowId, -1, ref defaultContacts))
+            if (!functions.ReadOuter(newWorkflow.WorkflowId, inStartTaskId, ref defaultContacts))
             {
                 ShowMessage("Could not list the main (default) contacts");
                 buttonBack.IsEnabled = false;

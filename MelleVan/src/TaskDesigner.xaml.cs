@@ -147,6 +147,7 @@ namespace MelleVan
 
             if(!SaveJob())
             {
+                buttonSave.IsEnabled = true;
                 return;
             }
 
@@ -448,6 +449,7 @@ namespace MelleVan
                 // Mouse.OverrideCursor applies to the whole application, so every exit path must
                 // reset it or the wait cursor stays.
                 System.Windows.Input.Mouse.OverrideCursor = null;
+                ShowMessage(errmsg, true);
                 return false;
             }
 
@@ -456,6 +458,7 @@ namespace MelleVan
             if(!j.Generate(workflowModel, out errmsg))
             {
                 System.Windows.Input.Mouse.OverrideCursor = null;
+                ShowMessage(errmsg, true);
                 return false;
             }
 

@@ -270,7 +270,10 @@ namespace MelleVan
       // Disabled before saving so a second click cannot start another save.
       buttonFinish.IsEnabled = false;
       if (!SaveJob())
+        {
+        buttonFinish.IsEnabled = true;
         return;
+        }
 
       // isClosing keeps Window_Closing from treating this close as Cancel.
       isClosing = true;
@@ -614,13 +617,22 @@ namespace MelleVan
 
       string messageLit;
       if (!new SysPendingReadWrite().Delete(this.workflowModel.WorkflowId, -1, out messageLit))
+        {
+        Mouse.OverrideCursor = null;
+        ShowMessage(messageLit, true);
         return false;
+        }
 
       if (!new JobPending().Generate(this.workflowModel, out messageLit))
+        {
+        Mouse.OverrideCursor = null;
+        ShowMessage(messageLit, true);
         return false;
+        }
 
       if (!new UserAutomationWorkflowReadWrite().Draft(this.workflowModel.WorkflowId, false))
         {
+        Mouse.OverrideCursor = null;
         ShowMessage("Workflow update failed", true);
         return false;
         }
@@ -837,7 +849,7 @@ namespace MelleVan
           taskList[0].ReportFiles = new List<string>(Variables.dialogTask.ReportFiles);
           break;
         case "startfailnotify":
-          dialog = new EditStartFailNotifyDialog(this, inWorkflowId, workflowModel, false);
+          dialog = new EditStartFailNotifyDialog(this, inWorkflowId, workflowModel, false, taskList[0].TaskId);
           CallStartEditor(dialog);
           break;
         case "process":
@@ -2381,7 +2393,7 @@ namespace MelleVan
             dialog = new EditStartContactDialog(this, task, workflowModel.WorkflowName, true);
             break;
           case 5:
-            dialog = new EditStartFailNotifyDialog(this, inWorkflowId, workflowModel, true);
+            dialog = new EditStartFailNotifyDialog(this, inWorkflowId, workflowModel, true, task.TaskId);
             break;
           default:
             mode = 99;

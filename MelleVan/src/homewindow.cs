@@ -189,6 +189,10 @@ namespace MelleVan
                     this.formSubmitted = null;
                 }
             }
+            if (this.formPending != null && this.formPending.closing)
+            {
+                this.formPending = null;
+            }
 
             // Activation also fires after every modal dialog and every switch between
             // applications. The counts, grids and returning message are reloaded only when a child
@@ -703,6 +707,7 @@ namespace MelleVan
                 sr.Delete(newWorkflowId);
 
                 MMLibM.MessageBox.Show(this, message);
+                return;
             }
 
             // A Delete result above zero is treated as a failure to remove the holding row. The
